@@ -11,11 +11,8 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.Kernel.Types;
-using Grasshopper.Kernel.Attributes;
 using Grasshopper.GUI.Canvas;
-using Rhino.Commands;
 using Grasshopper.GUI;
-using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using Rhino.DocObjects;
 
@@ -727,7 +724,7 @@ namespace CollabFabGH
             // Marks the unit as environment rather than a buildable unit.
             CollabFab.Unit unit = new CollabFab.Unit(designer, dimensions, plane, colorInput)
             {
-                InstanceType = InstanceType.Env,
+                InstanceType = InstanceType.BaseUnit,
                 
             };
             // The preview box is built from the unit itself, so it reflects whatever the

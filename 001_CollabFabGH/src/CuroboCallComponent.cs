@@ -99,7 +99,7 @@ namespace CollabFabGH
 
             // Reachability is output for every parsed response, whether reachable or not.
             DA.SetData(0, curoboCallResponse.Reachability);
-            if (curoboCallResponse.Reachability == Reachability.REACHABLE)
+            if (curoboCallResponse.Reachability == Reachability.Reachable)
             {
                 var robotMotion = new DataTree<double>();
                 var robotMotionCSV = new List<string>();

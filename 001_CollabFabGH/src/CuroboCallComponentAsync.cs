@@ -34,7 +34,7 @@ namespace CollabFabGH
         private bool visualize = false;
         private double curoboScale = 0.001;
         private double visualScale = 1;
-        private Reachability reachability = Reachability.NOTYETCALCULATED;
+        private Reachability reachability = Reachability.Untested;
         private DataTree<double> robotMotionTree = new DataTree<double>();
         private List<string> robotMotionCSV = new List<string>();
 
@@ -167,7 +167,7 @@ namespace CollabFabGH
             // Stored for every parsed response and output as an integer on the next pass.
             reachability = curoboCallResponse.Reachability;
 
-            if (curoboCallResponse.Reachability == Reachability.REACHABLE)
+            if (curoboCallResponse.Reachability == Reachability.Reachable)
             {
                 var robotMotion = new DataTree<double>();
                 var robotMotionCSV = new List<string>();
@@ -191,7 +191,7 @@ namespace CollabFabGH
                 if (broadcastSimulation)
                 {
                     var message = new Message();
-                    message.Type = MessageType.ROBOT_MOTION;
+                    message.Type = MessageType.CuroboSimBroadcast;
                     message.RobotMotion = new Dictionary<int, CuroboCall> { { broadcastRobotTag, curoboCallResponse } };
                     var json = message.ToJson();
                     // Sent from the background task's thread, not the UI thread.

@@ -202,7 +202,7 @@ namespace CollabFabGH
                     var p = value.Plane;
                     // When ExcludeBase is set, the base unit gets the same key as a box that was
                     // not hit.
-                    if (value.InstanceType == InstanceType.Base && ExcludeBase)
+                    if (value.InstanceType == InstanceType.BaseUnit && ExcludeBase)
                         return double.MaxValue; // sort base unit last 
                     var dimensions = value.Dimensions.ToArray();
                     double[] dims = [dimensions[0], dimensions[1], dimensions[2]];

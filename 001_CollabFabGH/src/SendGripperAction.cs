@@ -55,7 +55,7 @@ namespace CollabFabGH
 
             var updateMessage = new Message
             {
-                Type = MessageType.AddGripperAction,
+                Type = MessageType.Gripper,
                 GripperAction = action
             };
 

@@ -61,7 +61,7 @@ namespace CollabFabGH
 
             var msg = new Message
             {
-                Type = MessageType.SendPreview,
+                Type = MessageType.PreviewUnits,
                 Units = units
             };
 

@@ -64,7 +64,7 @@ namespace CollabFabGH
             // axis list, which may be empty.
             var msg = new Message
             {
-                Type = MessageType.RobotAxesInfo,
+                Type = MessageType.SyncRobotAxes,
                 RobotCurrentAxes = new Dictionary<int, List<double>>
                 {
                     { tag, axes }

@@ -41,7 +41,7 @@ namespace CollabFabGH
 
             var msg = new Message
             {
-                Type = MessageType.ShrinkWrapCall,
+                Type = MessageType.ShrinkWrapRequest,
                 Units = units
             };
 

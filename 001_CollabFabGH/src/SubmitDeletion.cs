@@ -66,7 +66,7 @@ namespace CollabFabGH
       
             var msg = new Message
             {
-                Type = MessageType.SubmitDeletion,
+                Type = MessageType.RemoveUnits,
                 Units = units
             };
 

@@ -55,7 +55,7 @@ namespace CollabFabGH
 
             var restoreMsg = new Message
             {
-                Type = MessageType.SubmitRestore,
+                Type = MessageType.RestoreUnits,
                 Units = units
             };
 

@@ -63,7 +63,7 @@ namespace CollabFabGH
                 }
                 var msg = new Message
                 {
-                    Type = MessageType.SubmitUnitCreate,
+                    Type = MessageType.AddUnits,
                     Units = units
                 };
 
@@ -100,7 +100,7 @@ namespace CollabFabGH
 
                 var msg = new Message
                 {
-                    Type = MessageType.SubmitUnitModify,
+                    Type = MessageType.UpdateUnits,
                     Units = [selectedUnit]
                 };
 

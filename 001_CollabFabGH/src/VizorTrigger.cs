@@ -1,16 +1,11 @@
 using Grasshopper.Kernel;
-using static Rhino.DocObjects.PhysicallyBasedMaterial;
 using System;
-using Rhino.FileIO;
-using Rhino.Runtime.InteropWrappers;
 using CollabFab;
 using Rhino.DocObjects;
 using Rhino;
 using Rhino.UI;
-using Eto.Forms;
 using CollabFabRH;
 using System.CodeDom;
-using static Rhino.Render.DecalTexture;
 
 namespace CollabFabGH
 {

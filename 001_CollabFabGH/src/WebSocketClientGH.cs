@@ -11,7 +11,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
-using Rhino.Commands;
 using Rhino.Geometry;
 using WebSocketSharp;
 using Rhino;
@@ -332,6 +331,9 @@ namespace CollabFabGH
         private void HandleIncomingMessage(CollabFab.Message message)
         {
             if (message == null) return;
+            // Plane and Mesh are kept off the wire, so they are derived again from each received pose.
+            foreach (var unit in message.Units ?? Enumerable.Empty<Unit>())
+                unit.SyncDerivedGeometry(poseIsCanonical: true);
 
             GH_Document ActiveGHDoc = Grasshopper.Instances.ActiveDocument;
             // Uses the active document, which may differ from canvasDoc if the user has switched
@@ -343,7 +345,7 @@ namespace CollabFabGH
             {
 
                 //receiving the requested all units
-                case MessageType.GetAll:
+                case MessageType.GetUnit:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -355,7 +357,7 @@ namespace CollabFabGH
                     }
                     break;
                 // received when a new unit was added
-                case MessageType.Create_Client:
+                case MessageType.AddUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -370,7 +372,7 @@ namespace CollabFabGH
 
                     }
                     break;
-                case MessageType.Remove:
+                case MessageType.RemoveUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -382,7 +384,7 @@ namespace CollabFabGH
                         }
                     }
                     break;
-                case MessageType.Reset:
+                case MessageType.RestoreUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -399,13 +401,13 @@ namespace CollabFabGH
                         }
                     }
                     break;
-                case MessageType.GetAll_Client:
+                case MessageType.GetAllUnits:
                     this.UnitList.Clear();
                     // Replaces the whole list with the server snapshot. Duplicate GUIDs in the
                     // snapshot make ToDictionary throw.
                     this.UnitList = message.Units.Select(u => u).ToDictionary(u => u.Guid, u => u);
                     break;
-                case MessageType.RequestToEdit:
+                case MessageType.UpdateUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -419,7 +421,7 @@ namespace CollabFabGH
                         }
                     }
                     break;
-                case MessageType.BackUpdate_DesignPreview:
+                case MessageType.PreviewUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
@@ -434,7 +436,7 @@ namespace CollabFabGH
                         }
                     }
                     break;
-                case MessageType.BroadcastRobotPath:
+                case MessageType.CuroboSimBroadcast:
 
                     foreach (var tag in message.RobotMotion.Keys)
                     {
@@ -475,7 +477,7 @@ namespace CollabFabGH
                         }
                     }
                     break;
-                case MessageType.BroadCastRobotAxes:
+                case MessageType.SyncRobotAxes:
                     foreach (var tag in message.RobotCurrentAxes.Keys)
                     {
                         if (this.RobotCurrentAxes.ContainsKey(tag))
@@ -548,10 +550,10 @@ namespace CollabFabGH
                 // request full list of Units stored on the server
                 CollabFab.Message message = new CollabFab.Message
                 {
-                    Type = CollabFab.MessageType.GetAll_Client,
+                    Type = CollabFab.MessageType.GetAllUnits,
                     Units = Array.Empty<Unit>(),
                 };
-                string json = message.ToJson(compress: false);
+                string json = message.ToJson(indented: true);
                 // The full unit list is requested only on the first open after a connect or URL
                 // change. Reconnects keep the units already held.
                 if (this.firstConnect)
