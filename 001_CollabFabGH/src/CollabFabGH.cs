@@ -528,7 +528,7 @@ namespace CollabFabGH
                 }
 
                 // Register additional output parameters
-                for (int i = 0; i < fields.Count - this.Params.Output.Count; i++)
+                for (int i = this.Params.Output.Count; i < fields.Count; i++)
                 {
                     IGH_Param param = new Param_GenericObject();
                     this.Params.RegisterOutputParam(param);
