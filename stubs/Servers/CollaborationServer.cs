@@ -1,12 +1,16 @@
-// Stand-in for the real CollabFab collaboration server. It is a WebSocket server (service at
-// path "/") that keeps the shared units in memory by guid and passes each client Message on to
-// the clients that should see it: unit changes go to every client as stored, previews, robot
-// axes and simulation broadcasts go to every client as received, input updates go to the other
-// clients, and gripper commands are only printed because no robot is attached.
+// Stand-in for the real CollabFab collaboration server. It is a WebSocket server (HttpListener
+// with System.Net.WebSockets, any path) that keeps the shared units in memory by guid and passes
+// each client Message on to the clients that should see it: unit changes go to every client as
+// stored, previews, robot axes and simulation broadcasts go to every client as received, input
+// updates go to the other clients, and gripper commands are only printed because no robot is
+// attached. WebSocketSharp's own server is not used: on .NET it drops a session whose first
+// message arrives while the session is opening (its delegate BeginInvoke is not supported).
 
+using System.Collections.Concurrent;
 using System.Globalization;
-using WebSocketSharp;
-using WebSocketSharp.Server;
+using System.Net;
+using System.Net.WebSockets;
+using System.Text;
 
 namespace CollabFab.Servers
 {
@@ -17,9 +21,10 @@ namespace CollabFab.Servers
     {
         private readonly object _gate = new object();
         private readonly Dictionary<Guid, Unit> _units = new Dictionary<Guid, Unit>();
+        private readonly ConcurrentDictionary<Guid, Session> _sessions = new ConcurrentDictionary<Guid, Session>();
         private readonly string _host;
         private readonly int _port;
-        private WebSocketServer _server;
+        private HttpListener _listener;
 
         /// <summary>
         /// Creates a server that will listen on the given host and port once started.
@@ -42,34 +47,42 @@ namespace CollabFab.Servers
         {
             lock (_gate)
             {
-                if (_server != null)
+                if (_listener != null)
                 {
                     return;
                 }
 
-                var server = new WebSocketServer(Url);
-                server.ReuseAddress = true;
-                server.AddWebSocketService<Session>("/", session => session.Owner = this);
-                server.Start();
-                _server = server;
+                var listener = new HttpListener();
+                listener.Prefixes.Add($"http://{_host}:{_port}/");
+                // Requests to 127.0.0.1 carry that host rather than "localhost", so it needs its
+                // own prefix to be accepted.
+                if (string.Equals(_host, "localhost", StringComparison.OrdinalIgnoreCase))
+                {
+                    listener.Prefixes.Add($"http://127.0.0.1:{_port}/");
+                }
+
+                listener.Start();
+                _listener = listener;
+                _ = Task.Run(() => AcceptAsync(listener));
             }
         }
 
         /// <summary>
-        /// Closes every session and frees the port. The stored units are kept.
+        /// Drops every session and frees the port. The stored units are kept.
         /// </summary>
         public void Stop()
         {
-            WebSocketServer server;
+            HttpListener listener;
             lock (_gate)
             {
-                server = _server;
-                _server = null;
+                listener = _listener;
+                _listener = null;
             }
 
-            if (server != null && server.IsListening)
+            listener?.Close();
+            foreach (var session in _sessions.Values)
             {
-                server.Stop();
+                session.Socket.Abort();
             }
         }
 
@@ -79,6 +92,77 @@ namespace CollabFab.Servers
         public void Dispose()
         {
             Stop();
+        }
+
+        private async Task AcceptAsync(HttpListener listener)
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception) when (!listener.IsListening)
+                {
+                    return;
+                }
+
+                _ = Task.Run(() => ServeAsync(context));
+            }
+        }
+
+        private async Task ServeAsync(HttpListenerContext context)
+        {
+            if (!context.Request.IsWebSocketRequest)
+            {
+                context.Response.StatusCode = 400;
+                context.Response.Close();
+                return;
+            }
+
+            var session = new Session((await context.AcceptWebSocketAsync(null)).WebSocket);
+            _sessions[session.Id] = session;
+            try
+            {
+                var buffer = new byte[8192];
+                using var received = new MemoryStream();
+                while (session.Socket.State == WebSocketState.Open)
+                {
+                    var result = await session.Socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                    {
+                        await session.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                        break;
+                    }
+
+                    received.Write(buffer, 0, result.Count);
+                    if (!result.EndOfMessage)
+                    {
+                        continue;
+                    }
+
+                    if (result.MessageType == WebSocketMessageType.Text)
+                    {
+                        Handle(session, Encoding.UTF8.GetString(received.ToArray()));
+                    }
+                    else
+                    {
+                        Console.WriteLine("Collaboration server: ignored binary message");
+                    }
+
+                    received.SetLength(0);
+                }
+            }
+            catch (WebSocketException)
+            {
+                // The client went away without closing.
+            }
+            finally
+            {
+                _sessions.TryRemove(session.Id, out _);
+                session.Socket.Dispose();
+            }
         }
 
         private void Handle(Session session, string text)
@@ -106,22 +190,22 @@ namespace CollabFab.Servers
                 {
                     case MessageType.GetAllUnits:
                         var all = new Message { Type = MessageType.GetAllUnits, Units = _units.Values.ToList() };
-                        session.SendToSender(all.ToJson());
+                        session.Send(all.ToJson());
                         break;
                     case MessageType.AddUnits:
                     case MessageType.UpdateUnits:
                     case MessageType.RestoreUnits:
                     case MessageType.RemoveUnits:
                         message.Units = Store(message.Type, message.Units ?? Enumerable.Empty<Unit>());
-                        session.SendToAll(message.ToJson());
+                        SendTo(_sessions.Values, message.ToJson());
                         break;
                     case MessageType.PreviewUnits:
                     case MessageType.SyncRobotAxes:
                     case MessageType.CuroboSimBroadcast:
-                        session.SendToAll(text);
+                        SendTo(_sessions.Values, text);
                         break;
                     case MessageType.InputUpdate:
-                        session.SendToOthers(text);
+                        SendTo(_sessions.Values.Where(other => other != session), text);
                         break;
                     case MessageType.Gripper:
                         PrintGripperCommand(message.GripperAction);
@@ -130,6 +214,14 @@ namespace CollabFab.Servers
                         Console.WriteLine($"Collaboration server: ignored message of type {message.Type}");
                         break;
                 }
+            }
+        }
+
+        private static void SendTo(IEnumerable<Session> sessions, string text)
+        {
+            foreach (var session in sessions)
+            {
+                session.Send(text);
             }
         }
 
@@ -173,39 +265,32 @@ namespace CollabFab.Servers
         }
 
         /// <summary>
-        /// One connected client; hands its messages to the owning server.
+        /// One connected client.
         /// </summary>
-        private sealed class Session : WebSocketBehavior
+        private sealed class Session
         {
-            public CollaborationServer Owner { get; set; }
 
-            public void SendToSender(string text)
+            public Session(WebSocket socket)
             {
-                Send(text);
+                Socket = socket;
             }
 
-            public void SendToAll(string text)
-            {
-                Sessions.Broadcast(text);
-            }
+            public Guid Id { get; } = Guid.NewGuid();
 
-            public void SendToOthers(string text)
+            public WebSocket Socket { get; }
+
+            public void Send(string text)
             {
-                foreach (var id in Sessions.ActiveIDs.Where(id => id != ID))
+                try
                 {
-                    Sessions.SendTo(text, id);
+                    lock (this)
+                    {
+                        Socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+                    }
                 }
-            }
-
-            protected override void OnMessage(MessageEventArgs e)
-            {
-                if (e.IsText)
+                catch (Exception ex) when (ex is WebSocketException || ex is ObjectDisposedException)
                 {
-                    Owner.Handle(this, e.Data);
-                }
-                else
-                {
-                    Console.WriteLine("Collaboration server: ignored binary message");
+                    // The session is closing; it leaves the list when its receive loop ends.
                 }
             }
         }
