@@ -81,7 +81,7 @@ namespace CollabFabGH
             request.AddJsonBody(body);
             // Runs on the solver thread, so the canvas waits for the server's reply.
             // CuroboCallAsync does the same work off that thread.
-            var response = client.Post(request);
+            var response = client.ExecutePost(request);
             if (!response.IsSuccessful)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to connect to Curobo server");

@@ -149,7 +149,7 @@ namespace CollabFabGH
 
             var body = curoboCall.ToJson();
             request.AddJsonBody(body);
-            var response = client.Post(request);
+            var response = client.ExecutePost(request);
             if (!response.IsSuccessful)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to connect to Curobo server");

@@ -52,7 +52,7 @@ namespace CollabFabGH
             request.AddJsonBody(msg.ToJson());
             // Synchronous post; the Grasshopper solution waits until the service answers or the
             // request fails.
-            var response = client.Post(request);
+            var response = client.ExecutePost(request);
 
             if (!response.IsSuccessful)
             {
