@@ -78,7 +78,11 @@ namespace CollabFabExample
             return component;
         }
 
-        private static void Set(IGH_Param input, params object[] values) => ((GH_Param)input).SetPersistentData(values);
+        private static void Set(IGH_Param input, params object[] values)
+        {
+            ((GH_Param)input).SetPersistentData(values);
+            input.ExpireSolution(false);
+        }
 
         private static void PrintBoxes(string title, GH_Component deconstructToBox)
         {

@@ -57,6 +57,7 @@ namespace CollabFab.Tests
             Set(connector, 1, true);
             Set(connector, 3, false);
             _connectors.Add(connector);
+            Canvas.Solve();
             return connector;
         }
 
@@ -82,13 +83,15 @@ namespace CollabFab.Tests
             return from.UnitList.Values.Single();
         }
 
-        private T Sender<T>(WebSocketClientGH from) where T : Grasshopper.Kernel.GH_Component, new()
+        private T Sender<T>(WebSocketClientGH from, Action<T> inputs) where T : Grasshopper.Kernel.GH_Component, new()
         {
             var sender = Canvas.Place<T>();
             Wire(from, 0, sender, 0);
             Set(sender, 1, true);
+            inputs(sender);
             // The senders drop solutions within 200 ms of the last one, counted from their creation.
             Thread.Sleep(250);
+            sender.ExpireSolution(true);
             return sender;
         }
 
@@ -98,7 +101,6 @@ namespace CollabFab.Tests
             var first = Connector();
             var unit = Submitted(first);
             var late = Connector();
-            Canvas.Solve();
 
             Assert.True(Until(() => late.UnitList.Count == 1));
             Assert.Equal(unit.Plane, late.UnitList[unit.Guid].Plane);
@@ -149,18 +151,20 @@ namespace CollabFab.Tests
             var assembly = Canvas.Place<Assembly>();
             Wire(bo, 0, assembly, 0);
 
-            var deletion = Sender<SubmitDeletion>(ann);
-            Set(deletion, 2, unit);
-            Set(deletion, 3, "Ann");
-            Canvas.Solve();
+            Sender<SubmitDeletion>(ann, s =>
+            {
+                Set(s, 2, unit);
+                Set(s, 3, "Ann");
+            });
 
             Assert.True(Until(() => bo.UnitList[unit.Guid].Removed && Out(assembly, 0).Count == 0));
             Assert.Single(Out(assembly, 2));
 
-            var restore = Sender<SubmitRestore>(ann);
-            Set(restore, 2, bo.UnitList[unit.Guid]);
-            Set(restore, 3, "Bo");
-            Canvas.Solve();
+            Sender<SubmitRestore>(ann, s =>
+            {
+                Set(s, 2, bo.UnitList[unit.Guid]);
+                Set(s, 3, "Bo");
+            });
 
             Assert.True(Until(() => !ann.UnitList[unit.Guid].Removed && Out(assembly, 0).Count == 1));
             Assert.Equal("Bo", ann.UnitList[unit.Guid].Restorer);
@@ -184,9 +188,7 @@ namespace CollabFab.Tests
             Assert.Equal(new Point3d(0, 0, 3), One<Box>(boxes, 0).Center);
             Assert.Equal(unit.Guid, One<Unit>(assembly, 2).Guid);
 
-            var preview = Sender<SendPreview>(ann);
-            Wire(Maker("Cy"), 0, preview, 2);
-            Canvas.Solve();
+            Sender<SendPreview>(ann, s => Wire(Maker("Cy"), 0, s, 2));
 
             Assert.True(Until(() => Out(assembly, 1).Count == 1));
             // Only Assembly and the extractors are expired by a message; UnitPreview reads on its own solve.
@@ -199,9 +201,7 @@ namespace CollabFab.Tests
         {
             var ann = Connector();
             var bo = Connector();
-            var preview = Sender<SendPreview>(ann);
-            Wire(Maker(), 0, preview, 2);
-            Canvas.Solve();
+            Sender<SendPreview>(ann, s => Wire(Maker(), 0, s, 2));
 
             Assert.True(Until(() => bo.designPreviews.ContainsKey("Ann")));
             var received = bo.designPreviews["Ann"];
@@ -234,10 +234,11 @@ namespace CollabFab.Tests
             var extractor = Canvas.Place<PhysicalRobotAxesExtractor>();
             Wire(bo, 0, extractor, 0);
             Set(extractor, 1, 3);
-            var axes = Sender<SendRobotAxes>(ann);
-            Set(axes, 2, 0.1, 0.2, 0.3, 0.4, 0.5, 0.6);
-            Set(axes, 3, 3);
-            Canvas.Solve();
+            Sender<SendRobotAxes>(ann, s =>
+            {
+                Set(s, 2, 0.1, 0.2, 0.3, 0.4, 0.5, 0.6);
+                Set(s, 3, 3);
+            });
 
             Assert.True(Until(() => Out(extractor, 0).Count == 6));
             Assert.Equal([0.1, 0.2, 0.3, 0.4, 0.5, 0.6], Out(extractor, 0).Cast<double>());
@@ -251,10 +252,11 @@ namespace CollabFab.Tests
             var target = Canvas.Place<Param_Plane>();
             target.NickName = "Target";
             var sent = new Plane(new Point3d(5, 6, 7), Vector3d.YAxis, Vector3d.ZAxis);
-            var send = Sender<SendInputPlane>(ann);
-            Set(send, 2, sent);
-            Set(send, 3, "Target");
-            Canvas.Solve();
+            Sender<SendInputPlane>(ann, s =>
+            {
+                Set(s, 2, sent);
+                Set(s, 3, "Target");
+            });
 
             Assert.True(Until(() => target.VolatileData.AllData(true).Count() == 1));
             var plane = (Plane)target.VolatileData.AllData(true).Single();
@@ -278,11 +280,12 @@ namespace CollabFab.Tests
             Console.SetOut(printed);
             try
             {
-                var gripper = Sender<SendGripperAction>(Connector());
-                Set(gripper, 2, 30.0);
-                Set(gripper, 3, 2);
-                Set(gripper, 4, 5.0);
-                Canvas.Solve();
+                Sender<SendGripperAction>(Connector(), s =>
+                {
+                    Set(s, 2, 30.0);
+                    Set(s, 3, 2);
+                    Set(s, 4, 5.0);
+                });
 
                 Assert.True(Until(() => Printed(printed, sink).Contains("Gripper command for robot 2: finger distance 30, approach 5")));
             }

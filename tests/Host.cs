@@ -27,8 +27,14 @@ namespace CollabFab.Tests
 
         public void Solve() => Doc.NewSolution(false);
 
-        public static void Set(GH_Component component, int input, params object[] values) =>
+        /// <summary>
+        /// Gives an input values as a user does, which expires it for the next solution.
+        /// </summary>
+        public static void Set(GH_Component component, int input, params object[] values)
+        {
             ((GH_Param)component.Params.Input[input]).SetPersistentData(values);
+            component.ExpireSolution(false);
+        }
 
         public static void Wire(IGH_Param source, GH_Component target, int input) => target.Params.Input[input].AddSource(source);
 

@@ -101,6 +101,7 @@ namespace CollabFab.Tests
             var ann = collaboration.Connector();
             var bo = collaboration.Connector();
             Set(bo, 3, true);
+            bo.ExpireSolution(true);
             var canvas = collaboration.Canvas;
             var received = Planner<CuroboCallComponentAsync>(canvas, 0.0);
             Set(received, 7, bo);
