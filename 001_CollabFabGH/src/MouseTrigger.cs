@@ -226,7 +226,7 @@ namespace CollabFabGH
                     double l2 = p2.DistanceTo(rayCast.From);
                     // The nearer of the two crossing points is the entry point into the box.
                     double distance = l1 < l2 ? l1 : l2;
-                    return 1 / distance;
+                    return distance;
                 })
                 .First().Value;
             
