@@ -52,16 +52,7 @@ namespace CollabFab.Servers
                     return;
                 }
 
-                var listener = new HttpListener();
-                listener.Prefixes.Add($"http://{_host}:{_port}/");
-                // Requests to 127.0.0.1 carry that host rather than "localhost", so it needs its
-                // own prefix to be accepted.
-                if (string.Equals(_host, "localhost", StringComparison.OrdinalIgnoreCase))
-                {
-                    listener.Prefixes.Add($"http://127.0.0.1:{_port}/");
-                }
-
-                listener.Start();
+                var listener = MotionPlanningServer.Listen(_host, _port);
                 _listener = listener;
                 _ = Task.Run(() => AcceptAsync(listener));
             }

@@ -54,19 +54,28 @@ namespace CollabFab.Servers
                     return;
                 }
 
-                var listener = new HttpListener();
-                listener.Prefixes.Add(Url + "/");
-                // Requests to 127.0.0.1 carry that host rather than "localhost", so it needs its
-                // own prefix to be accepted.
-                if (string.Equals(_host, "localhost", StringComparison.OrdinalIgnoreCase))
-                {
-                    listener.Prefixes.Add($"http://127.0.0.1:{_port}/");
-                }
-
-                listener.Start();
+                var listener = Listen(_host, _port);
                 _listener = listener;
                 _ = Task.Run(() => ServeAsync(listener));
             }
+        }
+
+        /// <summary>
+        /// Starts an HTTP listener on the host and port.
+        /// </summary>
+        internal static HttpListener Listen(string host, int port)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://{host}:{port}/");
+            // Requests to 127.0.0.1 carry that host rather than "localhost", so it needs its
+            // own prefix to be accepted.
+            if (string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase))
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            }
+
+            listener.Start();
+            return listener;
         }
 
         /// <summary>
