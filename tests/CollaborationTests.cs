@@ -45,7 +45,7 @@ namespace CollabFab.Tests
             foreach (var connector in _connectors)
             {
                 Set(connector, 1, false);
-                connector.ExpireSolution(true);
+                Expire(connector);
             }
             _server.Stop();
         }
@@ -91,7 +91,7 @@ namespace CollabFab.Tests
             inputs(sender);
             // The senders drop solutions within 200 ms of the last one, counted from their creation.
             Thread.Sleep(250);
-            sender.ExpireSolution(true);
+            Expire(sender);
             return sender;
         }
 
@@ -107,7 +107,7 @@ namespace CollabFab.Tests
             Assert.Equal(8, late.UnitList[unit.Guid].Mesh.Vertices.Count);
 
             Set(late, 1, false);
-            late.ExpireSolution(true);
+            Expire(late);
             Assert.Empty(late.UnitList);
             Assert.True(Until(() => !late.WSC.IsAlive));
 
@@ -134,7 +134,7 @@ namespace CollabFab.Tests
             ann.SelectedUnitGuid = unit.Guid;
             var maker = Canvas.Doc.Objects.OfType<NewUnitFromPlane>().Single();
             Set(maker, 2, 9.0, 2.0, 6.0);
-            maker.ExpireSolution(true);
+            Expire(maker);
 
             Assert.True(Until(() => bo.UnitList[unit.Guid].Dimensions.First() == 9));
             Assert.Single(bo.UnitList);
@@ -192,7 +192,7 @@ namespace CollabFab.Tests
 
             Assert.True(Until(() => Out(assembly, 1).Count == 1));
             // Only Assembly and the extractors are expired by a message; UnitPreview reads on its own solve.
-            previews.ExpireSolution(true);
+            Expire(previews);
             Assert.Equal("Cy", One<Unit>(previews, 0).Designer);
         }
 
@@ -220,7 +220,7 @@ namespace CollabFab.Tests
             Assert.Empty(Out(highlight, 0));
 
             ann.SelectedUnitGuid = unit.Guid;
-            ann.ExpireHighlightComponent([0, 0, 0], unit);
+            Ui(() => ann.ExpireHighlightComponent([0, 0, 0], unit));
 
             Assert.True(Until(() => Out(highlight, 0).Count == 1));
             Assert.Same(unit, One<Unit>(highlight, 0));
@@ -258,7 +258,7 @@ namespace CollabFab.Tests
                 Set(s, 3, "Target");
             });
 
-            Assert.True(Until(() => target.VolatileData.AllData(true).Count() == 1));
+            Assert.True(Until(() => Ui(() => target.VolatileData.AllData(true).Count()) == 1));
             var plane = (Plane)target.VolatileData.AllData(true).Single();
             Assert.True(plane.Origin.DistanceTo(sent.Origin) < 1e-9 && (plane.ZAxis - sent.ZAxis).Length < 1e-9);
         }

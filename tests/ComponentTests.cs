@@ -36,7 +36,7 @@ namespace CollabFab.Tests
             Assert.Equal(Raised.Origin, unit.Plane.Value.Origin);
 
             Set(maker, 3);
-            maker.ExpireSolution(true);
+            Expire(maker);
             Assert.Empty(Out(maker, 0));
         }
 
@@ -54,7 +54,7 @@ namespace CollabFab.Tests
             Assert.Equal([5, 6, 7, 1, 0, 0, 0], One<Unit>(maker, 0).Pose);
 
             Set(maker, 3, 5.0, 6.0, 7.0);
-            maker.ExpireSolution(true);
+            Expire(maker);
             Assert.Empty(Out(maker, 0));
             Assert.Single(Errors(maker));
         }
@@ -90,7 +90,7 @@ namespace CollabFab.Tests
             Assert.Equal([0, 0, 0, 1, 0, 0, 0], Out(convertor, 1).Cast<double>());
 
             Set(convertor, 0);
-            convertor.ExpireSolution(true);
+            Expire(convertor);
             Assert.Empty(Out(convertor, 0));
             Assert.Empty(Out(convertor, 1));
         }
@@ -111,7 +111,7 @@ namespace CollabFab.Tests
             canvas.Solve();
             var unit = One<Unit>(maker, 0);
             unit.InstanceType = InstanceType.Production;
-            fabricability.ExpireSolution(true);
+            Expire(fabricability);
 
             Assert.Equal(unit.Guid.ToString(), One<string>(preview, 0));
             Assert.Equal([4, 2, 6], Out(preview, 4).Cast<double>());
@@ -139,10 +139,10 @@ namespace CollabFab.Tests
             Assert.Equal(One<Unit>(maker, 0).Guid.ToString(), One<string>(box, 2));
 
             Set(box, 1, -5);
-            box.ExpireSolution(true);
+            Expire(box);
             Assert.Equal(0, One<Color>(box, 1).A);
             Set(box, 1, 300);
-            box.ExpireSolution(true);
+            Expire(box);
             Assert.Equal(255, One<Color>(box, 1).A);
         }
 

@@ -48,7 +48,7 @@ namespace CollabFab.Tests
         {
             var (canvas, unit, deconstruct) = UnitIntoDeconstruct();
             Set(deconstruct, 1, "Designer;String;False", "Dimensions;IEnumerable`1;True", "Plane;Geometry;False");
-            deconstruct.ExpireSolution(true);
+            Expire(deconstruct);
 
             Assert.True(Until(() => deconstruct.Params.Output.Count == 3 && Out(deconstruct, 2).Count == 1));
             Assert.Equal(["Designer", "Dimensions", "Plane"], deconstruct.Params.Output.Select(o => o.NickName));
@@ -59,12 +59,12 @@ namespace CollabFab.Tests
 
             var designerOutput = Output(deconstruct, "Designer");
             unit.Designer = "Bo";
-            deconstruct.ExpireSolution(true);
+            Expire(deconstruct);
             Assert.Same(designerOutput, Output(deconstruct, "Designer"));
             Assert.Equal("Bo", One<string>(deconstruct, 0));
 
             Set(deconstruct, 1, "Designer;String;False", "Dimensions;Tree;False");
-            deconstruct.ExpireSolution(true);
+            Expire(deconstruct);
 
             Assert.True(Until(() => deconstruct.Params.Output.Count == 2 && Out(deconstruct, 1).Count == 3));
             Assert.Same(designerOutput, deconstruct.Params.Output[0]);

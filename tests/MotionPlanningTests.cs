@@ -57,7 +57,7 @@ namespace CollabFab.Tests
             Assert.Equal(Reachability.Reachable, _unit.Reachability);
 
             Set(planner, 2, 0.0);
-            planner.ExpireSolution(true);
+            Expire(planner);
             Assert.All(Csv(planner), row => Assert.EndsWith(",0.2,0.3,0.4,0.5,0.6", row));
         }
 
@@ -101,7 +101,7 @@ namespace CollabFab.Tests
             var ann = collaboration.Connector();
             var bo = collaboration.Connector();
             Set(bo, 3, true);
-            bo.ExpireSolution(true);
+            Expire(bo);
             var canvas = collaboration.Canvas;
             var received = Planner<CuroboCallComponentAsync>(canvas, 0.0);
             Set(received, 7, bo);
@@ -126,7 +126,7 @@ namespace CollabFab.Tests
             Assert.Equal(2, Out(extractor, 1).Count);
             Assert.Equal(2, Out(extractor, 2).Count);
 
-            received.ExpireSolution(true);
+            Expire(received);
             Assert.True(Until(() => Csv(received).Count == 2 && Csv(received).All(row => row.EndsWith(",0.2,0.3,0.4,0.5,0.6"))));
         }
 
@@ -146,7 +146,7 @@ namespace CollabFab.Tests
             Assert.Equal(11, xs.Max());
 
             _server.Stop();
-            wrap.ExpireSolution(true);
+            Expire(wrap);
             Assert.Equal(["Failed to connect to Curobo server"], wrap.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
         }
     }

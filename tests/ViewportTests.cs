@@ -57,11 +57,17 @@ namespace CollabFab.Tests
         public void Dispose()
         {
             Set(_trigger, 0, false);
-            _trigger.ExpireSolution(true);
+            Expire(_trigger);
             _collaboration.Dispose();
         }
 
-        private static void DoubleClick(Point point) => RhinoDoc.ActiveDoc.Views.ActiveView.MouseDoubleClick(point, MouseButton.Left);
+        private static void DoubleClick(Point point) => Ui(() => RhinoDoc.ActiveDoc.Views.ActiveView.MouseDoubleClick(point, MouseButton.Left));
+
+        private static void Drag(Point from, Point to) => Ui(() =>
+        {
+            RhinoDoc.ActiveDoc.Views.ActiveView.MouseDown(from, MouseButton.Left);
+            RhinoDoc.ActiveDoc.Views.ActiveView.MouseUp(to, MouseButton.Left);
+        });
 
         private Unit Selected() => Out(_highlight, 0).Cast<Unit>().SingleOrDefault();
 
@@ -78,7 +84,7 @@ namespace CollabFab.Tests
             Assert.Equal(90, Slider("EulerZ"), 6);
             Assert.Equal(0, Slider("EulerX"), 6);
             var origin = _collaboration.Canvas.Doc.Objects.OfType<Param_Point>().Single();
-            Assert.True(Until(() => origin.VolatileData.AllData(true).Count() == 1));
+            Assert.True(Until(() => Ui(() => origin.VolatileData.AllData(true).Count()) == 1));
             Assert.Equal(new Point3d(0, 0, 5), origin.VolatileData.AllData(true).Single());
 
             DoubleClick(Centre);
@@ -98,7 +104,7 @@ namespace CollabFab.Tests
             Assert.Equal(Guid.Empty, _connector.SelectedUnitGuid);
 
             Set(_trigger, 1, false);
-            _trigger.ExpireSolution(true);
+            Expire(_trigger);
             DoubleClick(OverBase);
             Assert.Equal(_base.Guid, _connector.SelectedUnitGuid);
         }
@@ -107,13 +113,13 @@ namespace CollabFab.Tests
         public void RemovedUnitsArePickedAndShownOnlyWhenIncluded()
         {
             _connector.UnitList[_upper.Guid].Removed = true;
-            _trigger.ExpireSolution(true);
+            Expire(_trigger);
             Assert.Single(Out(_trigger, 0));
             DoubleClick(Centre);
             Assert.Equal(_upper.Guid, _connector.SelectedUnitGuid);
 
             Set(_trigger, 4, false);
-            _trigger.ExpireSolution(true);
+            Expire(_trigger);
             Assert.Empty(Out(_trigger, 0));
             DoubleClick(Centre);
             Assert.Equal(_lower.Guid, _connector.SelectedUnitGuid);
@@ -132,23 +138,19 @@ namespace CollabFab.Tests
             group.ObjectIDs.Add(maker.InstanceGuid);
             canvas.Solve();
             var made = One<Unit>(maker, 0).Guid;
-            var view = RhinoDoc.ActiveDoc.Views.ActiveView;
 
-            view.MouseDown(new Point(100, 100), MouseButton.Left);
-            view.MouseUp(new Point(103, 102), MouseButton.Left);
+            Drag(new Point(100, 100), new Point(103, 102));
             Thread.Sleep(200);
             Assert.Equal(made, One<Unit>(maker, 0).Guid);
             Assert.Equal(GH_DataDamComponent.BufferMode.Buffered, dam.Mode);
 
-            view.MouseDown(new Point(100, 100), MouseButton.Left);
-            view.MouseUp(new Point(103, 104), MouseButton.Left);
+            Drag(new Point(100, 100), new Point(103, 104));
             Assert.True(Until(() => dam.Mode == GH_DataDamComponent.BufferMode.Transparent && One<Unit>(maker, 0).Guid != made));
 
             made = One<Unit>(maker, 0).Guid;
             Set(_trigger, 0, false);
-            _trigger.ExpireSolution(true);
-            view.MouseDown(new Point(100, 100), MouseButton.Left);
-            view.MouseUp(new Point(200, 200), MouseButton.Left);
+            Expire(_trigger);
+            Drag(new Point(100, 100), new Point(200, 200));
             Thread.Sleep(200);
             Assert.Equal(made, One<Unit>(maker, 0).Guid);
         }
@@ -183,12 +185,12 @@ namespace CollabFab.Tests
             Assert.Equal(new Point3d(-1, -1, -1), mesh.Vertices[0]);
 
             _ = new CollabFabTransformer();
-            vizor.ExpireSolution(true);
-            vizor.ExpireSolution(true);
+            Expire(vizor);
+            Expire(vizor);
 
             Assert.Equal(new Point3d(9, 4, -1), mesh.Vertices[0]);
             Thread.Sleep(550);
-            vizor.ExpireSolution(true);
+            Expire(vizor);
             Assert.Equal(new Point3d(19, 9, -1), mesh.Vertices[0]);
         }
     }
