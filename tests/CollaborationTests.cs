@@ -50,15 +50,31 @@ namespace CollabFab.Tests
             _server.Stop();
         }
 
+        /// <summary>
+        /// A designer's Connector, connected once its GetAllUnits answer has arrived.
+        /// </summary>
         internal WebSocketClientGH Connector()
         {
             var connector = Canvas.Place<WebSocketClientGH>();
             Set(connector, 0, Url);
-            Set(connector, 1, true);
             Set(connector, 3, false);
             _connectors.Add(connector);
-            Canvas.Solve();
-            return connector;
+            for (int attempt = 0; attempt < 3; attempt++)
+            {
+                var before = connector.UnitList;
+                Set(connector, 1, true);
+                Canvas.Solve();
+                if (Errors(connector).Count == 0 && Until(() => connector.UnitList != before))
+                {
+                    return connector;
+                }
+                // WebSocketSharp's open hands a message that arrives during OnOpen to delegate
+                // BeginInvoke, which .NET does not support: Connect throws and the socket stops
+                // reading. The user sees the error and connects again.
+                Set(connector, 1, false);
+                Canvas.Solve();
+            }
+            throw new InvalidOperationException("The Connector did not connect.");
         }
 
         internal NewUnitFromPlane Maker(string designer = "Ann", double width = 4)
@@ -105,6 +121,9 @@ namespace CollabFab.Tests
             Assert.True(Until(() => late.UnitList.Count == 1));
             Assert.Equal(unit.Plane, late.UnitList[unit.Guid].Plane);
             Assert.Equal(8, late.UnitList[unit.Guid].Mesh.Vertices.Count);
+            var socket = late.WSC;
+            Expire(late);
+            Assert.Same(socket, late.WSC);
 
             Set(late, 1, false);
             Expire(late);

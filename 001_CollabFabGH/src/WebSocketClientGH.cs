@@ -157,7 +157,7 @@ namespace CollabFabGH
             {
                 ReplaceSocket();
             }
-            else if (WSC.Url?.ToString() != url)
+            else if (WSC.Url != new Uri(url))
             {
                 ReplaceSocket();
                 isConnected = false;
