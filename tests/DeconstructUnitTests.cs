@@ -41,6 +41,16 @@ namespace CollabFab.Tests
             Assert.Contains(list.ListItems, item => item.Value.Equals("Tags;List`1;True"));
             Assert.Equal("Guid", deconstruct.Params.Output[0].Name);
             Assert.Equal(unit.Guid, One<Guid>(deconstruct, 0));
+
+            // Wired again, a list that already holds the fields is left as the user set it.
+            Ui(() =>
+            {
+                list.SelectItem(2);
+                deconstruct.Params.Input[1].RemoveSource(list);
+                deconstruct.Params.Input[1].AddSource(list);
+            });
+            Thread.Sleep(200);
+            Assert.True(list.ListItems[2].Selected);
         }
 
         [Fact]
