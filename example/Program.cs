@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Reflection;
 using CollabFabRH;
 using Grasshopper.Kernel;
+using Rhino;
 using Rhino.Geometry;
 
 namespace CollabFabExample
@@ -47,28 +48,55 @@ namespace CollabFabExample
             doc.NewSolution(false);
             PrintBoxes("NewUnitFromPlane -> DeconstructToBox", box);
 
-            var connector = Place(doc, "WebSocketClientGH");
-            Set(connector.Params.Input[1], true);
-            Set(connector.Params.Input[3], false);
-            var submit = Place(doc, "SubmitUnit");
-            submit.Params.Input[0].AddSource(connector.Params.Output[0]);
-            Set(submit.Params.Input[1], true);
-            submit.Params.Input[2].AddSource(unit.Params.Output[0]);
-            var assembly = Place(doc, "Assembly");
-            assembly.Params.Input[0].AddSource(connector.Params.Output[0]);
-            var sharedBoxes = Place(doc, "DeconstructToBox");
-            sharedBoxes.Params.Input[0].AddSource(assembly.Params.Output[0]);
-            doc.NewSolution(false);
+            // From here on the Connector's messages schedule solutions on Rhino's UI thread, so the
+            // definition is built, read and changed there too, as Grasshopper does.
+            GH_Component connector = null, assembly = null, sharedBoxes = null;
+            OnUi(() =>
+            {
+                connector = Place(doc, "WebSocketClientGH");
+                Set(connector.Params.Input[1], true);
+                Set(connector.Params.Input[3], false);
+                var submit = Place(doc, "SubmitUnit");
+                submit.Params.Input[0].AddSource(connector.Params.Output[0]);
+                Set(submit.Params.Input[1], true);
+                submit.Params.Input[2].AddSource(unit.Params.Output[0]);
+                assembly = Place(doc, "Assembly");
+                assembly.Params.Input[0].AddSource(connector.Params.Output[0]);
+                sharedBoxes = Place(doc, "DeconstructToBox");
+                sharedBoxes.Params.Input[0].AddSource(assembly.Params.Output[0]);
+                doc.NewSolution(false);
+            });
 
-            for (int i = 0; i < 50 && sharedBoxes.Params.Output[0].VolatileData.IsEmpty; i++)
+            bool empty = true;
+            for (int i = 0; i < 50 && empty; i++)
             {
                 Thread.Sleep(100);
+                OnUi(() => empty = sharedBoxes.Params.Output[0].VolatileData.IsEmpty);
             }
-            Console.WriteLine($"Assembly: {assembly.Params.Output[0].VolatileData.DataCount} unit(s) on the server");
-            PrintBoxes("Assembly -> DeconstructToBox", sharedBoxes);
+            OnUi(() =>
+            {
+                Console.WriteLine($"Assembly: {assembly.Params.Output[0].VolatileData.DataCount} unit(s) on the server");
+                PrintBoxes("Assembly -> DeconstructToBox", sharedBoxes);
+                Set(connector.Params.Input[1], false);
+                connector.ExpireSolution(true);
+            });
+        }
 
-            Set(connector.Params.Input[1], false);
-            connector.ExpireSolution(true);
+        private static void OnUi(Action work)
+        {
+            using var done = new ManualResetEventSlim();
+            RhinoApp.InvokeOnUiThread((Action)(() =>
+            {
+                try
+                {
+                    work();
+                }
+                finally
+                {
+                    done.Set();
+                }
+            }));
+            done.Wait();
         }
 
         private static GH_Component Place(GH_Document doc, string typeName)
