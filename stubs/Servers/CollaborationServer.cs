@@ -17,93 +17,39 @@ namespace CollabFab.Servers
     /// <summary>
     /// In-memory collaboration server speaking the CollabFab Message protocol over WebSocket.
     /// </summary>
-    public sealed class CollaborationServer : IDisposable
+    public sealed class CollaborationServer : ListenerServer
     {
         private readonly object _gate = new object();
         private readonly Dictionary<Guid, Unit> _units = new Dictionary<Guid, Unit>();
         private readonly ConcurrentDictionary<Guid, Session> _sessions = new ConcurrentDictionary<Guid, Session>();
-        private readonly string _host;
-        private readonly int _port;
-        private HttpListener _listener;
 
         /// <summary>
         /// Creates a server that will listen on the given host and port once started.
         /// </summary>
         public CollaborationServer(string host, int port)
+            : base(host, port)
         {
-            _host = host;
-            _port = port;
         }
 
         /// <summary>
         /// The address clients connect to, e.g. "ws://localhost:8888".
         /// </summary>
-        public string Url => $"ws://{_host}:{_port}";
-
-        /// <summary>
-        /// Starts listening. Does nothing if already started; may be called again after Stop.
-        /// </summary>
-        public void Start()
-        {
-            lock (_gate)
-            {
-                if (_listener != null)
-                {
-                    return;
-                }
-
-                var listener = MotionPlanningServer.Listen(_host, _port);
-                _listener = listener;
-                _ = Task.Run(() => AcceptAsync(listener));
-            }
-        }
+        public string Url => $"ws://{Host}:{Port}";
 
         /// <summary>
         /// Drops every session and frees the port. The stored units are kept.
         /// </summary>
-        public void Stop()
+        public override void Stop()
         {
-            HttpListener listener;
-            lock (_gate)
-            {
-                listener = _listener;
-                _listener = null;
-            }
-
-            listener?.Close();
+            base.Stop();
             foreach (var session in _sessions.Values)
             {
                 session.Socket.Abort();
             }
         }
 
-        /// <summary>
-        /// Same as Stop.
-        /// </summary>
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private async Task AcceptAsync(HttpListener listener)
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => ServeAsync(context));
-            }
-        }
-
-        private async Task ServeAsync(HttpListenerContext context)
+        /// <inheritdoc/>
+        protected override async Task ServeAsync(HttpListenerContext context)
         {
             if (!context.Request.IsWebSocketRequest)
             {

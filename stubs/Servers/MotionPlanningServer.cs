@@ -16,107 +16,31 @@ namespace CollabFab.Servers
     /// <summary>
     /// HTTP stand-in for the motion-planning server (POST /generate and POST /shrink-wrap).
     /// </summary>
-    public sealed class MotionPlanningServer : IDisposable
+    public sealed class MotionPlanningServer : ListenerServer
     {
         /// <summary>
         /// Largest distance from the world origin, after scaling, that counts as reachable.
         /// </summary>
         public const double Reach = 1.3;
 
-        private readonly object _gate = new object();
-        private readonly string _host;
-        private readonly int _port;
-        private HttpListener _listener;
-
         /// <summary>
         /// Creates a server that will listen on the given host and port once started.
         /// </summary>
         public MotionPlanningServer(string host, int port)
+            : base(host, port)
         {
-            _host = host;
-            _port = port;
         }
 
         /// <summary>
         /// The server's base address, e.g. "http://localhost:5000".
         /// </summary>
-        public string Url => $"http://{_host}:{_port}";
+        public string Url => $"http://{Host}:{Port}";
 
-        /// <summary>
-        /// Starts listening. Does nothing if already started; may be called again after Stop.
-        /// </summary>
-        public void Start()
+        /// <inheritdoc/>
+        protected override Task ServeAsync(HttpListenerContext context)
         {
-            lock (_gate)
-            {
-                if (_listener != null)
-                {
-                    return;
-                }
-
-                var listener = Listen(_host, _port);
-                _listener = listener;
-                _ = Task.Run(() => ServeAsync(listener));
-            }
-        }
-
-        /// <summary>
-        /// Starts an HTTP listener on the host and port.
-        /// </summary>
-        internal static HttpListener Listen(string host, int port)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://{host}:{port}/");
-            // Requests to 127.0.0.1 carry that host rather than "localhost", so it needs its
-            // own prefix to be accepted.
-            if (string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase))
-            {
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            }
-
-            listener.Start();
-            return listener;
-        }
-
-        /// <summary>
-        /// Stops listening and frees the port.
-        /// </summary>
-        public void Stop()
-        {
-            HttpListener listener;
-            lock (_gate)
-            {
-                listener = _listener;
-                _listener = null;
-            }
-
-            listener?.Close();
-        }
-
-        /// <summary>
-        /// Same as Stop.
-        /// </summary>
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private static async Task ServeAsync(HttpListener listener)
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => Answer(context));
-            }
+            Answer(context);
+            return Task.CompletedTask;
         }
 
         private static void Answer(HttpListenerContext context)
