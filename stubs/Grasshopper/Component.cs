@@ -37,15 +37,11 @@ namespace Grasshopper.Kernel
         /// <summary>
         /// Describes the changed parameter.
         /// </summary>
-        public GH_ParamServerEventArgs(IGH_Param parameter, GH_ParameterSide side, int index)
+        public GH_ParamServerEventArgs(GH_ParameterSide side, int index)
         {
-            Parameter = parameter;
             ParameterSide = side;
             ParameterIndex = index;
         }
-
-        /// <summary>The parameter.</summary>
-        public IGH_Param Parameter { get; }
 
         /// <summary>Its side.</summary>
         public GH_ParameterSide ParameterSide { get; }
@@ -112,7 +108,7 @@ namespace Grasshopper.Kernel
         {
             var side = Input.Contains(param) ? GH_ParameterSide.Input : GH_ParameterSide.Output;
             var index = side == GH_ParameterSide.Input ? Input.IndexOf(param) : Output.IndexOf(param);
-            ParameterSourcesChanged?.Invoke(this, new GH_ParamServerEventArgs(param, side, index));
+            ParameterSourcesChanged?.Invoke(this, new GH_ParamServerEventArgs(side, index));
         }
     }
 

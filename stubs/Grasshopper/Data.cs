@@ -147,11 +147,6 @@ namespace Grasshopper
         public IList<GH_Path> Paths => _structure.Paths;
 
         /// <summary>
-        /// The number of branches.
-        /// </summary>
-        public int BranchCount => _structure.PathCount;
-
-        /// <summary>
         /// Adds an item at the end of a branch.
         /// </summary>
         public void Add(T data, GH_Path path) => _structure.Append(data, path);
@@ -166,11 +161,6 @@ namespace Grasshopper
                 _structure.Append(item, path);
             }
         }
-
-        /// <summary>
-        /// The items of one branch.
-        /// </summary>
-        public List<T> Branch(GH_Path path) => _structure.get_Branch(path).Cast<T>().ToList();
 
         IList IGH_DataTree.get_Branch(GH_Path path) => _structure.get_Branch(path);
     }

@@ -52,26 +52,12 @@ namespace Rhino.Display
     /// <summary>A parallel viewport with one model unit per pixel.</summary>
     public class RhinoViewport
     {
-        private Point3d cameraLocation = new Point3d(0, 0, 1000);
-        private Vector3d cameraDirection = new Vector3d(0, 0, -1);
+        private readonly Point3d cameraLocation = new Point3d(0, 0, 1000);
+        private readonly Vector3d cameraDirection = new Vector3d(0, 0, -1);
         private readonly Vector3d cameraUp = Vector3d.YAxis;
 
         /// <summary>The viewport size in pixels (default 1000 x 1000).</summary>
         public Size Size { get; set; } = new Size(1000, 1000);
-
-        /// <summary>The camera location.</summary>
-        public Point3d CameraLocation => cameraLocation;
-
-        /// <summary>The camera viewing direction.</summary>
-        public Vector3d CameraDirection => cameraDirection;
-
-        /// <summary>Places the camera and points it at the target.</summary>
-        public bool SetCameraLocations(Point3d targetLocation, Point3d cameraLocation)
-        {
-            this.cameraLocation = cameraLocation;
-            cameraDirection = targetLocation - cameraLocation;
-            return true;
-        }
 
         /// <summary>The camera frame: origin at the camera, Z back towards the viewer, Y up, X to the right.</summary>
         public bool GetCameraFrame(out Plane frame)

@@ -14,11 +14,6 @@ namespace Rhino
 
         /// <summary>Tolerance below which a number is treated as zero.</summary>
         public const double ZeroTolerance = 1.0e-12;
-
-        internal static bool IsValidDouble(double x)
-        {
-            return x != UnsetValue && double.IsFinite(x);
-        }
     }
 }
 
@@ -49,9 +44,6 @@ namespace Rhino.Geometry
 
         /// <summary>A point with all coordinates unset.</summary>
         public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-
-        /// <summary>True when all coordinates are finite and set.</summary>
-        public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
 
         /// <summary>The distance from this point to another.</summary>
         public double DistanceTo(Point3d other)
@@ -124,9 +116,6 @@ namespace Rhino.Geometry
 
         /// <summary>The vector (0, 0, 1).</summary>
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-
-        /// <summary>The vector (0, 0, 0).</summary>
-        public static Vector3d Zero => new Vector3d(0, 0, 0);
 
         /// <summary>The length of the vector.</summary>
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -230,9 +219,6 @@ namespace Rhino.Geometry
         /// <summary>The end point.</summary>
         public Point3d To { get; set; }
 
-        /// <summary>The distance from From to To.</summary>
-        public double Length => From.DistanceTo(To);
-
         /// <summary>The vector To - From.</summary>
         public Vector3d Direction => To - From;
 
@@ -289,21 +275,6 @@ namespace Rhino.Geometry
             {
                 var unset = new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
                 return new Plane { Origin = Point3d.Unset, XAxis = unset, YAxis = unset, ZAxis = unset };
-            }
-        }
-
-        /// <summary>True when the origin is set and the axes form a right-handed orthonormal frame.</summary>
-        public bool IsValid
-        {
-            get
-            {
-                const double tol = 1e-6;
-                var z = Vector3d.CrossProduct(XAxis, YAxis);
-                return Origin.IsValid
-                    && Math.Abs(XAxis.Length - 1) < tol
-                    && Math.Abs(YAxis.Length - 1) < tol
-                    && Math.Abs(XAxis * YAxis) < tol
-                    && (z - ZAxis).Length < tol;
             }
         }
 
@@ -615,22 +586,6 @@ namespace Rhino.Geometry
 
         /// <summary>The plane point at the middle of the three intervals.</summary>
         public Point3d Center => Plane.PointAt((X.T0 + X.T1) / 2, (Y.T0 + Y.T1) / 2, (Z.T0 + Z.T1) / 2);
-
-        /// <summary>The 8 corners: the bottom four counter-clockwise from (X.T0, Y.T0, Z.T0), then the top four.</summary>
-        public Point3d[] GetCorners()
-        {
-            return new[]
-            {
-                Plane.PointAt(X.T0, Y.T0, Z.T0),
-                Plane.PointAt(X.T1, Y.T0, Z.T0),
-                Plane.PointAt(X.T1, Y.T1, Z.T0),
-                Plane.PointAt(X.T0, Y.T1, Z.T0),
-                Plane.PointAt(X.T0, Y.T0, Z.T1),
-                Plane.PointAt(X.T1, Y.T0, Z.T1),
-                Plane.PointAt(X.T1, Y.T1, Z.T1),
-                Plane.PointAt(X.T0, Y.T1, Z.T1),
-            };
-        }
     }
 
     /// <summary>Base class of geometry objects that can live in a document.</summary>

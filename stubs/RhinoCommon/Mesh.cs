@@ -91,8 +91,5 @@ namespace Rhino.Geometry
 
         /// <summary>The fourth vertex index (equal to C for a triangle).</summary>
         public int D { get; set; }
-
-        /// <summary>True for a quad (C != D).</summary>
-        public bool IsQuad => C != D;
     }
 }

@@ -40,9 +40,6 @@ namespace Rhino.UI
 
         /// <summary>The view the event happened on.</summary>
         public RhinoView View { get; }
-
-        /// <summary>Set to true to stop Rhino's default handling of the event.</summary>
-        public bool Cancel { get; set; }
     }
 
     /// <summary>Base class for receiving mouse events of all views while enabled.</summary>
