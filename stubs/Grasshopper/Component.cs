@@ -174,10 +174,6 @@ namespace Grasshopper.Kernel
         /// </summary>
         internal override void ComputeData()
         {
-            foreach (var output in Params.Output)
-            {
-                output.VolatileData.Clear();
-            }
             foreach (var input in Params.Input.OfType<GH_Param>())
             {
                 input.ComputeData();
