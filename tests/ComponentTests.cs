@@ -109,6 +109,7 @@ namespace CollabFab.Tests
                 Wire(maker, 0, component, 0);
             }
             canvas.Solve();
+            Assert.Equal(-1, One<double>(fabricability, 1));
             var unit = One<Unit>(maker, 0);
             unit.InstanceType = InstanceType.Production;
             Expire(fabricability);

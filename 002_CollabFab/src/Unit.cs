@@ -63,6 +63,7 @@ namespace CollabFab
             Remover = string.Empty;
             Restorer = string.Empty;
             Status = Status.Unset;
+            InstanceType = CollabFab.InstanceType.Unset;
             Tags = [];
             Weight = 0;
 
@@ -70,8 +71,7 @@ namespace CollabFab
         }
 
         /// <summary>
-        /// Treats the pose as the source of truth. Unlike the plane overload, this one also sets
-        /// InstanceType to Unset.
+        /// Treats the pose as the source of truth.
         /// </summary>
         public Unit(string designer, IEnumerable<double> dimensions, IEnumerable<double> pose, Color color)
         {
