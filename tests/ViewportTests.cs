@@ -49,7 +49,7 @@ namespace CollabFab.Tests
             canvas.Place<Param_Point>().NickName = "MouseTarget-Origin";
             _trigger = canvas.Place<MouseTrigger>();
             Set(_trigger, 0, true);
-            Set(_trigger, 2, "Dam", "Maker");
+            Set(_trigger, 2, "Bundle");
             Wire(_connector, 0, _trigger, 3);
             canvas.Solve();
         }
@@ -123,6 +123,13 @@ namespace CollabFab.Tests
             Assert.Empty(Out(_trigger, 0));
             DoubleClick(Centre);
             Assert.Equal(_lower.Guid, _connector.SelectedUnitGuid);
+            Assert.True(Until(() => Selected()?.Guid == _lower.Guid));
+
+            _connector.UnitList[_lower.Guid].Removed = true;
+            _connector.UnitList[_base.Guid].Removed = true;
+            DoubleClick(Centre);
+            Assert.Equal(Guid.Empty, _connector.SelectedUnitGuid);
+            Assert.True(Until(() => Selected() == null));
         }
 
         [Fact]
@@ -130,11 +137,10 @@ namespace CollabFab.Tests
         {
             var canvas = _collaboration.Canvas;
             var dam = canvas.Place<GH_DataDamComponent>();
-            dam.NickName = "Dam";
             var maker = _collaboration.Maker();
-            maker.NickName = "Maker";
             var group = canvas.Place<GH_Group>();
-            group.NickName = "Dam";
+            group.NickName = "Bundle";
+            group.ObjectIDs.Add(dam.InstanceGuid);
             group.ObjectIDs.Add(maker.InstanceGuid);
             canvas.Solve();
             var made = One<Unit>(maker, 0).Guid;

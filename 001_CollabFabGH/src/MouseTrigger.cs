@@ -144,9 +144,6 @@ namespace CollabFabGH
                 {
                     var item = list[i];
                     var type = item.GetType();
-                    // Group members added below must also carry one of the nicknames, or they are
-                    // skipped.
-                    if (!NickNames.Contains(item.NickName)) continue;
                     
                     switch (item)
                     {
@@ -217,8 +214,8 @@ namespace CollabFabGH
                     if (!hit)
                         return double.MaxValue;
                     
-                    // gotHit is set inside the sort key, so it becomes known only once First()
-                    // forces the sort to run.
+                    // gotHit is set inside the sort key, so it becomes known only once
+                    // FirstOrDefault() forces the sort to run.
                     gotHit = true;
                     Point3d p1 = rayCast.PointAt(line.T0);
                     Point3d p2 = rayCast.PointAt(line.T1);
@@ -228,7 +225,7 @@ namespace CollabFabGH
                     double distance = l1 < l2 ? l1 : l2;
                     return distance;
                 })
-                .First().Value;
+                .FirstOrDefault().Value;
             
             // If nothing was hit, the selection is cleared and the highlight is reset to the
             // identity orientation.
