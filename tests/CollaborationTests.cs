@@ -178,6 +178,7 @@ namespace CollabFab.Tests
 
             Assert.True(Until(() => bo.UnitList[unit.Guid].Removed && Out(assembly, 0).Count == 0));
             Assert.Single(Out(assembly, 2));
+            Assert.Equal("Ann", bo.UnitList[unit.Guid].Remover);
 
             Sender<SubmitRestore>(ann, s =>
             {

@@ -379,7 +379,7 @@ namespace CollabFabGH
                         {
                             bool containsKey = this.UnitList.ContainsKey(unit.Guid);
                             if (containsKey)
-                                this.UnitList[unit.Guid].Removed = true;
+                                this.UnitList[unit.Guid] = unit;
 
                         }
                     }
