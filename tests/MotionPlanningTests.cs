@@ -110,8 +110,13 @@ namespace CollabFab.Tests
             var extractor = canvas.Place<RemoteRobotSimExtractor>();
             Wire(bo, 0, extractor, 0);
             Set(extractor, 1, 7);
+            Set(received, 0, $"http://localhost:{CollaborationTests.FreePort()}/generate");
+            canvas.Solve();
+            Assert.True(Until(() => Ui(() => Errors(received).SequenceEqual(["Failed to connect to Curobo server"]))));
+            Set(received, 0, _server.Url + "/generate");
             canvas.Solve();
             Assert.True(Until(() => Csv(received).Count == 2));
+            Assert.Empty(Ui(() => Errors(received)));
 
             var sent = Planner<CuroboCallComponentAsync>(canvas, 0.1, 0.2, 0.3, 0.4, 0.5, 0.6);
             Wire(ann, 0, sent, 7);

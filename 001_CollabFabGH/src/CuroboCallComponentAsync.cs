@@ -37,6 +37,7 @@ namespace CollabFabGH
         private Reachability reachability = Reachability.Untested;
         private DataTree<double> robotMotionTree = new DataTree<double>();
         private List<string> robotMotionCSV = new List<string>();
+        private string error = "";
 
         public WebSocketClientGH wsClient = null;
         public bool broadcastSimulation = false;
@@ -71,13 +72,15 @@ namespace CollabFabGH
         protected override void SolveInstance(IGH_DataAccess DA)
         {
 
-            // This pass reads no inputs. It outputs the fields the task wrote, then clears the
-            // flag so the next input change starts a new request.
+            // This pass reads no inputs. It outputs the fields and the error the task wrote, then
+            // clears the flag so the next input change starts a new request.
             if (_shouldExpire)
             {
                 DA.SetData(0, (int)reachability);
                 DA.SetDataTree(1, robotMotionTree);
                 DA.SetDataList(2, robotMotionCSV);
+                if (error != "")
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                 _shouldExpire = false;
             }
             else
@@ -139,6 +142,7 @@ namespace CollabFabGH
 
         private void CallCurobo()
         {
+            error = "";
             var poses = targetPlanes.Select(o => Unit.PlaneToPose(o));
             var dimensions = unit.Dimensions;
             var startAxes = start.Count == 1 ? _lastAxes.ToList() : start;
@@ -152,7 +156,7 @@ namespace CollabFabGH
             var response = client.ExecutePost(request);
             if (!response.IsSuccessful)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to connect to Curobo server");
+                error = "Failed to connect to Curobo server";
                 return;
             }
             var jsonResponse = response.Content ?? "";
@@ -160,7 +164,7 @@ namespace CollabFabGH
 
             if (curoboCallResponse == null)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid response from Curobo server");
+                error = "Invalid response from Curobo server";
                 return;
             }
 
