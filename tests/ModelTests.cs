@@ -137,17 +137,15 @@ namespace CollabFab.Tests
         [Fact]
         public void GripperActionTravelsInsideTheMessageAndAlone()
         {
-            var action = new GripperAction(30, 2, 5) { FingerDistance = 30, RobotKey = 2 };
+            var action = new GripperAction(30, 2, 5);
 
             var alone = JObject.Parse(action.ToJson());
             var inMessage = JObject.Parse(new Message { Type = MessageType.Gripper, GripperAction = action }.ToJson())["gripper_state"];
 
-            Assert.Equal(30, (double)alone["FingerDistance"]);
-            Assert.Equal(2, (int)alone["RobotKey"]);
-            Assert.Equal(5, (double)alone["Approach"]);
-            Assert.Equal(30, (double)inMessage["finger_distance"]);
-            Assert.Equal(2, (int)inMessage["robot_key"]);
-            Assert.Equal(5, (double)inMessage["approach"]);
+            Assert.True(JToken.DeepEquals(inMessage, alone));
+            Assert.Equal(30, (double)alone["finger_distance"]);
+            Assert.Equal(2, (int)alone["robot_key"]);
+            Assert.Equal(5, (double)alone["approach"]);
         }
 
         [Fact]

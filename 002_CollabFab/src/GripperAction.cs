@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 
 namespace CollabFab
@@ -14,6 +15,7 @@ namespace CollabFab
         [JsonProperty("approach")]
         public double? Approach { get; set; } = 0;
 
+        [SetsRequiredMembers]
         public GripperAction(
             double FingerDistance,
             int RobotKey,
@@ -26,7 +28,7 @@ namespace CollabFab
         }
         public string ToJson()
         {
-            return System.Text.Json.JsonSerializer.Serialize(this);
+            return JsonConvert.SerializeObject(this);
         }
     }
 }
