@@ -55,7 +55,6 @@ namespace CollabFabExample
             {
                 connector = Place(doc, "WebSocketClientGH");
                 Set(connector.Params.Input[1], true);
-                Set(connector.Params.Input[3], false);
                 var submit = Place(doc, "SubmitUnit");
                 submit.Params.Input[0].AddSource(connector.Params.Output[0]);
                 Set(submit.Params.Input[1], true);

@@ -57,7 +57,6 @@ namespace CollabFab.Tests
         {
             var connector = Canvas.Place<WebSocketClientGH>();
             Set(connector, 0, Url);
-            Set(connector, 3, false);
             _connectors.Add(connector);
             for (int attempt = 0; attempt < 3; attempt++)
             {
@@ -105,8 +104,7 @@ namespace CollabFab.Tests
             Wire(from, 0, sender, 0);
             Set(sender, 1, true);
             inputs(sender);
-            // The senders drop solutions within 200 ms of the last one, counted from their creation.
-            Thread.Sleep(250);
+            // Solved at once, within the throttle's first 200 ms.
             Expire(sender);
             return sender;
         }
@@ -221,12 +219,18 @@ namespace CollabFab.Tests
         {
             var ann = Connector();
             var bo = Connector();
-            Sender<SendPreview>(ann, s => Wire(Maker(), 0, s, 2));
+            var maker = Maker();
+            Sender<SendPreview>(ann, s => Wire(maker, 0, s, 2));
 
             Assert.True(Until(() => bo.designPreviews.ContainsKey("Ann")));
             var received = bo.designPreviews["Ann"];
             Assert.Equal(["color", "designer", "dimensions", "guid", "pose"], received.SuppliedProperties.OrderBy(p => p));
             Assert.Equal([4, 2, 6], received.Dimensions);
+
+            // The last step of a quick drag still reaches the others.
+            Set(maker, 2, 5.0, 2.0, 6.0);
+            Expire(maker);
+            Assert.True(Until(() => bo.designPreviews["Ann"].Dimensions.First() == 5));
         }
 
         [Fact]
@@ -254,7 +258,7 @@ namespace CollabFab.Tests
             var extractor = Canvas.Place<PhysicalRobotAxesExtractor>();
             Wire(bo, 0, extractor, 0);
             Set(extractor, 1, 3);
-            Sender<SendRobotAxes>(ann, s =>
+            var sender = Sender<SendRobotAxes>(ann, s =>
             {
                 Set(s, 2, 0.1, 0.2, 0.3, 0.4, 0.5, 0.6);
                 Set(s, 3, 3);
@@ -262,6 +266,10 @@ namespace CollabFab.Tests
 
             Assert.True(Until(() => Out(extractor, 0).Count == 6));
             Assert.Equal([0.1, 0.2, 0.3, 0.4, 0.5, 0.6], Out(extractor, 0).Cast<double>());
+
+            Set(sender, 2, 0.7);
+            Expire(sender);
+            Assert.True(Until(() => Out(extractor, 0).Count == 1));
         }
 
         [Fact]

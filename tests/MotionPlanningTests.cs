@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.Net;
+using System.Text;
 using CollabFab.Servers;
 using CollabFabGH;
 using Grasshopper.Kernel;
@@ -110,8 +112,11 @@ namespace CollabFab.Tests
             var extractor = canvas.Place<RemoteRobotSimExtractor>();
             Wire(bo, 0, extractor, 0);
             Set(extractor, 1, 7);
-            Set(received, 0, $"http://localhost:{CollaborationTests.FreePort()}/generate");
+            Set(received, 0, "localhost 5000");
             canvas.Solve();
+            Assert.True(Until(() => Ui(() => Errors(received).Count) == 1));
+            Set(received, 0, $"http://localhost:{CollaborationTests.FreePort()}/generate");
+            Expire(received);
             Assert.True(Until(() => Ui(() => Errors(received).SequenceEqual(["Failed to connect to Curobo server"]))));
             Set(received, 0, _server.Url + "/generate");
             canvas.Solve();
@@ -133,6 +138,37 @@ namespace CollabFab.Tests
 
             Expire(received);
             Assert.True(Until(() => Csv(received).Count == 2 && Csv(received).All(row => row.EndsWith(",0.2,0.3,0.4,0.5,0.6"))));
+        }
+
+        [Fact]
+        public void CuroboCallAsyncKeepsTheInputsOfItsRunningRequest()
+        {
+            var url = $"http://localhost:{CollaborationTests.FreePort()}/";
+            using var slow = new HttpListener { Prefixes = { url } };
+            slow.Start();
+            using var changed = new ManualResetEventSlim();
+            _ = Task.Run(() =>
+            {
+                var context = slow.GetContext();
+                changed.Wait();
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(CuroboCall.ComputeResponse([[0, 0, 0, 0, 0, 0], [1, 0, 0, 0, 0, 0]], Reachability.Reachable).ToJson()));
+                context.Response.Close();
+            });
+            var planner = Planner<CuroboCallComponentAsync>(0.0);
+            Set(planner, 0, url);
+            Set(planner, 7, new WebSocketClientGH());
+            Set(planner, 8, false);
+            Set(planner, 9, -1);
+            _canvas.Solve();
+
+            // The user wires something else into Unit while the request runs.
+            Set(planner, 3, "no unit");
+            Expire(planner);
+            changed.Set();
+
+            Assert.True(Until(() => Csv(planner).Count == 2));
+            Assert.Empty(Ui(() => Errors(planner)));
+            Assert.Equal(Reachability.Reachable, _unit.Reachability);
         }
 
         [Fact]

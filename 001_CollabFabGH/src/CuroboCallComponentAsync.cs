@@ -106,7 +106,7 @@ namespace CollabFabGH
                 if (!DA.GetData(9, ref broadcastRobotTag)) return;
                 
                 // Returns at once. This pass leaves the outputs empty until the task completes.
-                AsyncSolveInstance();
+                AsyncSolveInstance(url, targetPlanes, start, unit, visualize, curoboScale, visualScale, wsClient, broadcastSimulation, broadcastRobotTag);
             }
         }
 
@@ -122,13 +122,24 @@ namespace CollabFabGH
             }
         }
 
-        private void AsyncSolveInstance()
+        /// <summary>
+        /// Takes this solve's inputs as arguments, so a later solve that resets the input fields
+        /// while the request runs changes neither the request nor the unit it marks.
+        /// </summary>
+        private void AsyncSolveInstance(string url, List<Plane> targetPlanes, List<double> start, Unit unit, bool visualize, double curoboScale, double visualScale, WebSocketClientGH wsClient, bool broadcastSimulation, int broadcastRobotTag)
         {
             Task.Run(() =>
             {
-                CallCurobo();
+                try
+                {
+                    CallCurobo(url, targetPlanes, start, unit, visualize, curoboScale, visualScale, wsClient, broadcastSimulation, broadcastRobotTag);
+                }
+                catch (Exception ex)
+                {
+                    error = ex.Message;
+                }
                 // Set whether or not the call succeeded. After a failed call, the second pass
-                // outputs whatever the result fields still hold.
+                // outputs whatever the result fields still hold, and the error.
                 _shouldExpire = true;
                 // ExpireSolution must run on the UI thread. Passing true schedules a new solution,
                 // which takes the _shouldExpire branch.
@@ -140,7 +151,7 @@ namespace CollabFabGH
             });
         }
 
-        private void CallCurobo()
+        private void CallCurobo(string url, List<Plane> targetPlanes, List<double> start, Unit unit, bool visualize, double curoboScale, double visualScale, WebSocketClientGH wsClient, bool broadcastSimulation, int broadcastRobotTag)
         {
             error = "";
             var poses = targetPlanes.Select(o => Unit.PlaneToPose(o));

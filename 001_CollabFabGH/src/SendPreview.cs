@@ -35,10 +35,14 @@ namespace CollabFabGH
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             var timeNow = DateTimeOffset.Now;
-            // Throttle: solutions arriving within 200 ms of the last accepted one are dropped, so
+            // Throttle: solutions arriving within 200 ms of the last accepted one send nothing, so
             // a dragged slider does not flood the socket.
             if ((timeNow - currentTime).TotalMilliseconds < 200)
+            {
+                // Solved again once the 200 ms have passed, so the last change is still sent.
+                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - currentTime).TotalMilliseconds, doc => ExpireSolution(false));
                 return;
+            }
 
             // The timestamp advances even when Send is false or no client is connected, so the
             // window restarts on every accepted solve.

@@ -39,7 +39,11 @@ namespace CollabFabGH
         {
             var timeNow = DateTimeOffset.Now;
             if ((timeNow - currentTime).TotalMilliseconds < 200)
+            {
+                // Solved again once the 200 ms have passed, so the last change is still sent.
+                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - currentTime).TotalMilliseconds, doc => ExpireSolution(false));
                 return;
+            }
 
             currentTime = timeNow;
 

@@ -94,7 +94,7 @@ namespace CollabFabGH
             pManager.AddTextParameter("URL", "URL", "WebSocket server URL", GH_ParamAccess.item, "ws://localhost:8888");
             pManager.AddBooleanParameter("Connect", "Connect", "Connect to the WebSocket server", GH_ParamAccess.item, false);
             pManager.AddBooleanParameter("WSS", "WSS", "Is the WebSocket server using WSS (secure WebSocket)", GH_ParamAccess.item, false);
-            pManager.AddBooleanParameter("AcceptRemoteRobot", "ARR", "Accept remote robot pose reset", GH_ParamAccess.item);
+            pManager.AddBooleanParameter("AcceptRemoteRobot", "ARR", "Accept remote robot pose reset", GH_ParamAccess.item, false);
         }
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
@@ -337,8 +337,8 @@ namespace CollabFabGH
 
             GH_Document ActiveGHDoc = Grasshopper.Instances.ActiveDocument;
             // Uses the active document, which may differ from canvasDoc if the user has switched
-            // documents.
-            var objs = ActiveGHDoc.Objects;
+            // documents. With no document open, only this component's own state is updated.
+            var objs = ActiveGHDoc?.Objects ?? Enumerable.Empty<IGH_DocumentObject>();
 
             // update depending on message type
             switch (message.Type)
@@ -500,7 +500,7 @@ namespace CollabFabGH
                     // scheduled work then updates no planes.
                     if (inputPlanes == null)
                         return;
-                    ActiveGHDoc.ScheduleSolution(1, doc =>
+                    ActiveGHDoc?.ScheduleSolution(1, doc =>
                     {
                         // The selection is cleared before overwriting the planes and restored
                         // afterwards. The query is lazy, so it is evaluated again at each foreach.
