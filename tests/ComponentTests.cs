@@ -188,6 +188,8 @@ namespace CollabFab.Tests
             Assert.Equal([0, 90, 0], Utilities.PlaneToEuler(pitchedUp).Select(a => Math.Round(a, 9)));
             Assert.Equal([0, 0, 90], Utilities.PoseToEuler(Unit.PlaneToPose(quarterTurn).Skip(3)).Select(a => Math.Round(a, 9)));
             Assert.Equal([0, 0, 90], Utilities.PoseToEuler([2, 0, 0, 2]).Select(a => Math.Round(a, 9)));
+            // A quarter turn about X, then a quarter pitch: gimbal lock keeps the turn about X.
+            Assert.Equal([90, 90, 0], Utilities.PoseToEuler([1, 1, 1, 1]).Select(a => Math.Round(a, 9)));
         }
     }
 }

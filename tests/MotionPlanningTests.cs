@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using CollabFab.Servers;
@@ -26,12 +27,22 @@ namespace CollabFab.Tests
         private readonly Canvas _canvas = new Canvas();
         private readonly Unit _unit = new Unit("Ann", [4, 2, 6], Plane.WorldXY, Color.Red);
 
+        private readonly CultureInfo _uiCulture = Ui(() => CultureInfo.CurrentCulture);
+
         public MotionPlanningTests()
         {
             _server.Start();
+            // Rhino runs under a locale whose decimal separator is a comma.
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            Ui(() => CultureInfo.CurrentCulture = comma);
         }
 
-        public void Dispose() => _server.Stop();
+        public void Dispose()
+        {
+            Ui(() => CultureInfo.CurrentCulture = _uiCulture);
+            _server.Stop();
+        }
 
         private T Planner<T>(params object[] start) where T : GH_Component, new() => Planner<T>(_canvas, start);
 

@@ -95,6 +95,16 @@ namespace CollabFab.Tests
             Assert.True(Until(() => Selected() != null));
             DoubleClick(new Point(900, 900));
             Assert.True(Until(() => Selected() == null));
+
+            // A trigger given something other than a Connector neither fails nor reacts.
+            var stray = _collaboration.Canvas.Place<MouseTrigger>();
+            Set(stray, 0, true);
+            Set(stray, 2, "Bundle");
+            Set(stray, 3, "no connector");
+            Expire(stray);
+            Assert.Empty(Errors(stray));
+            DoubleClick(Centre);
+            Assert.True(Until(() => Selected() != null));
         }
 
         [Fact]

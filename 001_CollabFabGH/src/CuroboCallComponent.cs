@@ -5,6 +5,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
 using System.Drawing;
+using System.Globalization;
 using CollabFab;
 using Grasshopper.Kernel.Data;
 using RestSharp;
@@ -73,7 +74,7 @@ namespace CollabFabGH
             // the default.
             var startAxes = start.Count == 1 ? _lastAxes.ToList() : start;
             var curoboCall = CuroboCall.ComputeRequest(poses, startAxes, unit.Pose, dimensions, visualize, curoboScale, visualScale);
-            var client = new RestClient(url);
+            using var client = new RestClient(url);
             var request = new RestRequest();
             request.AddHeader("Content-Type", "application/json");
             
@@ -109,7 +110,7 @@ namespace CollabFabGH
                     // Each waypoint becomes its own branch {i} in the server's order, so branch i
                     // matches CSV row i.
                     robotMotion.AddRange(axes, new GH_Path(i));
-                    robotMotionCSV.Add(string.Join(",", axes));
+                    robotMotionCSV.Add(string.Join(",", axes.Select(v => v.ToString(CultureInfo.InvariantCulture))));
                     i++;
                 }
                 // The unit is written back only on a reachable result. Otherwise it keeps its

@@ -6,6 +6,7 @@ using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Threading.Tasks;
 using CollabFab;
 using Grasshopper.Kernel.Data;
@@ -158,7 +159,7 @@ namespace CollabFabGH
             var dimensions = unit.Dimensions;
             var startAxes = start.Count == 1 ? _lastAxes.ToList() : start;
             var curoboCall = CuroboCall.ComputeRequest(poses, startAxes, unit.Pose, dimensions, visualize, curoboScale, visualScale);
-            var client = new RestClient(url);
+            using var client = new RestClient(url);
             var request = new RestRequest();
             request.AddHeader("Content-Type", "application/json");
 
@@ -190,7 +191,7 @@ namespace CollabFabGH
                 foreach (var axes in curoboCallResponse.RobotMotion)
                 {
                     robotMotion.AddRange(axes, new GH_Path(i));
-                    robotMotionCSV.Add(string.Join(",", axes));
+                    robotMotionCSV.Add(string.Join(",", axes.Select(v => v.ToString(CultureInfo.InvariantCulture))));
                     i++;
                 }
                 unit.Reachability = curoboCallResponse.Reachability;

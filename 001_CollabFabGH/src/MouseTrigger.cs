@@ -68,7 +68,8 @@ namespace CollabFabGH
             DA.GetData(0, ref enable);
             DA.GetData(1, ref exclude);
             DA.GetDataList(2, NickNames);
-            DA.GetData(3, ref client);
+            // Without a Connector no handler is attached, so no click reaches a null client.
+            if (!DA.GetData(3, ref client)) return;
             DA.GetData(4, ref _includeRemoved);
 
             ExcludeBase = exclude;

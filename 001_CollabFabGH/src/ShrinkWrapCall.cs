@@ -46,7 +46,7 @@ namespace CollabFabGH
             };
 
             var options = new RestClientOptions(url);
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest();
             request.AddHeader("Content-Type", "application/json");
             request.AddJsonBody(msg.ToJson());

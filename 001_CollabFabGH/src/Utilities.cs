@@ -139,7 +139,10 @@ namespace CollabFabGH
             double m01 = 2 * (qx * qy - qz * qw);
             double m02 = 2 * (qx * qz + qy * qw);
 
+            double m11 = 1 - 2 * (qx * qx + qz * qz);
             double m12 = 2 * (qy * qz - qx * qw);
+
+            double m21 = 2 * (qy * qz + qx * qw);
 
             double m22 = 1 - 2 * (qx * qx + qy * qy);
 
@@ -156,8 +159,9 @@ namespace CollabFabGH
             }
             else
             {
-                // Gimbal lock
-                yaw = Math.Atan2(m01, m00);
+                // Gimbal lock: m00 and m01 are zero, so the whole rotation about X is read from
+                // the second column and roll is fixed at 0.
+                yaw = Math.Atan2(m21, m11);
                 roll = 0;
             }
 
