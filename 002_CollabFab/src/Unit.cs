@@ -91,7 +91,7 @@ namespace CollabFab
             Inspector = string.Empty;
             Materials = [];
             // PoseToPlane reads seven values, so a pose shorter than seven throws here.
-            Plane = PoseToPlane(pose.Select(d => (double)d));
+            Plane = PoseToPlane(pose);
             Pose = pose;
             Priority = Priority.Unset;
             Reachability = Reachability.Unset;
@@ -129,11 +129,11 @@ namespace CollabFab
             q.GetRotation(out Transform xform);
             // Rotates WorldXY by the quaternion first and sets the origin afterwards, so the
             // translation is not itself rotated.
-            var point = Rhino.Geometry.Plane.WorldXY;
-            point.Transform(xform);
-            point.Origin = new Point3d(d[0], d[1], d[2]);
+            var plane = Rhino.Geometry.Plane.WorldXY;
+            plane.Transform(xform);
+            plane.Origin = new Point3d(d[0], d[1], d[2]);
 
-            return point;
+            return plane;
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace CollabFab
         {
             if (poseIsCanonical && Pose != null)
             {
-                Plane = PoseToPlane(Pose.Select(d => (double)d));
+                Plane = PoseToPlane(Pose);
             }
             else if (planeIsCanonical)
             {
@@ -213,14 +213,14 @@ namespace CollabFab
             double depth = dimensions.ElementAt(1);
             // Holds half the height, so offsetting by it both ways spans the full height. For
             // example, height 4 gives ±2.
-            double height = dimensions.ElementAt(2) / 2.0;
+            double halfHeight = dimensions.ElementAt(2) / 2.0;
 
             var p0 = plane.PointAt(-width / 2.0, -depth / 2.0);
             var p1 = plane.PointAt(width / 2.0, -depth / 2.0);
             var p2 = plane.PointAt(width / 2.0, depth / 2.0);
             var p3 = plane.PointAt(-width / 2.0, depth / 2.0);
 
-            var offset = plane.ZAxis * height;
+            var offset = plane.ZAxis * halfHeight;
 
             var mesh = new Mesh();
             mesh.Vertices.Add(p0 - offset);
