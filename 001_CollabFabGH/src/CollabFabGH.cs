@@ -486,8 +486,7 @@ namespace CollabFabGH
             if (fields.Count != this.currentFields.Count) return false;
             for (int i = 0; i < fields.Count; i++)
             {
-                var equ = fields[i].Equals(this.currentFields[i]);
-                if(!equ) return false;
+                if(!fields[i].Equals(this.currentFields[i])) return false;
             }
             return true;
         }
@@ -612,8 +611,8 @@ namespace CollabFabGH
 
                 fieldsInputComponent.ListItems.Clear();
                 Type myType = typeof(CollabFab.Unit);
-                PropertyInfo[] nameOfProperties = myType.GetProperties();
-                foreach (var prop in nameOfProperties)
+                PropertyInfo[] properties = myType.GetProperties();
+                foreach (var prop in properties)
                 {
                     string propName = prop.Name;
                     string propType = prop.PropertyType.Name;
@@ -642,10 +641,10 @@ namespace CollabFabGH
         {
             // PopulateOutputParameters checks the returned strings "Geometry" and "Tree"; "Tree"
             // switches the output to tree access.
-            string[] geoemtryTypes = { "Point3d", "Vector3d", "Plane", "Line", "Circle", "Arc", "Rectangle3d", "Box", "Brep", "Mesh", "Curve", "Surface" };
+            string[] geometryTypes = { "Point3d", "Vector3d", "Plane", "Line", "Circle", "Arc", "Rectangle3d", "Box", "Brep", "Mesh", "Curve", "Surface" };
             string[] treeTypes = { "RobotMotion" };
 
-            if (geoemtryTypes.Contains(propName))
+            if (geometryTypes.Contains(propName))
             {
                 return "Geometry";
             }
