@@ -362,8 +362,7 @@ namespace CollabFabGH
                     {
                         foreach (var unit in message.Units)
                         {
-                            bool containsKey = this.UnitList.ContainsKey(unit.Guid);
-                            if (containsKey)
+                            if (this.UnitList.ContainsKey(unit.Guid))
                                 this.UnitList[unit.Guid] = unit;
                             else
                                 this.UnitList.Add(unit.Guid, unit);
@@ -377,8 +376,7 @@ namespace CollabFabGH
                     {
                         foreach (var unit in message.Units)
                         {
-                            bool containsKey = this.UnitList.ContainsKey(unit.Guid);
-                            if (containsKey)
+                            if (this.UnitList.ContainsKey(unit.Guid))
                                 this.UnitList[unit.Guid] = unit;
 
                         }
@@ -390,8 +388,7 @@ namespace CollabFabGH
                         foreach (var unit in message.Units)
                         {
                             unit.Removed = false;
-                            bool containsKey = this.UnitList.ContainsKey(unit.Guid);
-                            if (containsKey)
+                            if (this.UnitList.ContainsKey(unit.Guid))
                             {
                                 this.UnitList[unit.Guid] = unit;
                             }
@@ -405,15 +402,14 @@ namespace CollabFabGH
                     this.UnitList.Clear();
                     // Replaces the whole list with the server snapshot. Duplicate GUIDs in the
                     // snapshot make ToDictionary throw.
-                    this.UnitList = message.Units.Select(u => u).ToDictionary(u => u.Guid, u => u);
+                    this.UnitList = message.Units.ToDictionary(u => u.Guid, u => u);
                     break;
                 case MessageType.UpdateUnits:
                     if (message.Units != null)
                     {
                         foreach (var unit in message.Units)
                         {
-                            bool containsKey = this.UnitList.ContainsKey(unit.Guid);
-                            if (containsKey)
+                            if (this.UnitList.ContainsKey(unit.Guid))
                                 this.UnitList[unit.Guid] = unit;
                             else
                                 this.UnitList.Add(unit.Guid, unit);
@@ -426,8 +422,7 @@ namespace CollabFabGH
                     {
                         foreach (var unit in message.Units)
                         {
-                            bool containsKey = this.designPreviews.ContainsKey(unit.Designer);
-                            if (containsKey)
+                            if (this.designPreviews.ContainsKey(unit.Designer))
                                 this.designPreviews[unit.Designer] = unit;
                             else
                                 this.designPreviews.Add(unit.Designer, unit);
@@ -605,23 +600,23 @@ namespace CollabFabGH
                     switch (target.NickName.Split('-')[1])
                     {
                         case "EulerX":
-                            GH_NumberSlider thisSlider = (GH_NumberSlider)target;
+                            GH_NumberSlider sliderX = (GH_NumberSlider)target;
                             // eulAngles must hold at least three values, in X, Y, Z order.
-                            thisSlider.SetSliderValue((decimal)eulAngles[0]);
+                            sliderX.SetSliderValue((decimal)eulAngles[0]);
                             break;
                         case "EulerY":
-                            GH_NumberSlider slider2 = (GH_NumberSlider)target;
-                            slider2.SetSliderValue((decimal)eulAngles[1]);
+                            GH_NumberSlider sliderY = (GH_NumberSlider)target;
+                            sliderY.SetSliderValue((decimal)eulAngles[1]);
                             break;
                         case "EulerZ":
-                            GH_NumberSlider slider3 = (GH_NumberSlider)target;
-                            slider3.SetSliderValue((decimal)eulAngles[2]);
+                            GH_NumberSlider sliderZ = (GH_NumberSlider)target;
+                            sliderZ.SetSliderValue((decimal)eulAngles[2]);
                             break;
                         case "Origin":
-                            Param_Point points = (Param_Point)target;
-                            points.Attributes.Selected = false;
-                            points.PersistentData.Clear();
-                            points.SetPersistentData(new GH_Point(closestHit.Plane.Value.Origin));
+                            Param_Point originParam = (Param_Point)target;
+                            originParam.Attributes.Selected = false;
+                            originParam.PersistentData.Clear();
+                            originParam.SetPersistentData(new GH_Point(closestHit.Plane.Value.Origin));
                             break;
                     }
                     target.ExpireSolution(true);
