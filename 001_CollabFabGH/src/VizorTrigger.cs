@@ -39,7 +39,7 @@ namespace CollabFabGH
             bool enable = false;
             var guid = Guid.Empty;
             Rhino.Geometry.Transform transform = Rhino.Geometry.Transform.Identity;
-            Rhino.Geometry.Transform transform2 = Rhino.Geometry.Transform.Identity;
+            Rhino.Geometry.Transform extraTransform = Rhino.Geometry.Transform.Identity;
             bool lazy = true;
 
             // Any input without data stops the run with nothing done, including Enable, which
@@ -47,7 +47,7 @@ namespace CollabFabGH
             if (!DA.GetData(0, ref enable)) { return; }
             if (!DA.GetData(1, ref guid)) { return; }
             if (!DA.GetData(2, ref transform)) { return; }
-            if (!DA.GetData(3, ref transform2)) { return; }
+            if (!DA.GetData(3, ref extraTransform)) { return; }
             if (!DA.GetData(4, ref lazy)) { return; }
 
             if (!enable)
@@ -81,9 +81,9 @@ namespace CollabFabGH
             // The timestamp is updated only once the object and transformer are both found, so
             // failed lookups do not start the 500 ms wait.
             _lastTransform = dt;
-            // Matrix product applies transform first and transform2 second, for example a move of
-            // 10 in X, then a rotation about the origin.
-            var __x = transformer.TransformWithEvents(obj, transform2 * transform);
+            // Matrix product applies transform first and extraTransform second, for example a move
+            // of 10 in X, then a rotation about the origin.
+            transformer.TransformWithEvents(obj, extraTransform * transform);
 
             // ActiveDoc was non-null in the earlier lookup, since a missing document makes obj
             // null and returns.
