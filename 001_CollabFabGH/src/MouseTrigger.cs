@@ -234,9 +234,9 @@ namespace CollabFabGH
             {
                 client.SelectedUnitGuid = Guid.Empty; //remove selected guid
                 var defaultPlane = Plane.WorldXY; //remove highlight
-                double[] defaltPose = { 1, 0, 0, 1 }; //identity
-                double[] defaltEuler = Utilities.PoseToEuler(defaltPose);
-                client.ExpireHighlightComponent(defaltEuler, unit);
+                double[] defaultPose = { 1, 0, 0, 1 }; //identity
+                double[] defaultEuler = Utilities.PoseToEuler(defaultPose);
+                client.ExpireHighlightComponent(defaultEuler, unit);
             }
             else //Clicked inside one of the unit boxes
             {
