@@ -19,7 +19,7 @@ namespace CollabFabGH
     /// </summary>
     public class SendPreview : GH_Component
     {
-        private DateTimeOffset currentTime = DateTimeOffset.Now;
+        private DateTimeOffset lastSolveTime = DateTimeOffset.Now;
         public SendPreview() : base("SendPreview", "SPV", "Description", "CollabFab", "Server") { }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
@@ -37,16 +37,16 @@ namespace CollabFabGH
             var timeNow = DateTimeOffset.Now;
             // Throttle: solutions arriving within 200 ms of the last accepted one send nothing, so
             // a dragged slider does not flood the socket.
-            if ((timeNow - currentTime).TotalMilliseconds < 200)
+            if ((timeNow - lastSolveTime).TotalMilliseconds < 200)
             {
                 // Solved again once the 200 ms have passed, so the last change is still sent.
-                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - currentTime).TotalMilliseconds, doc => ExpireSolution(false));
+                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - lastSolveTime).TotalMilliseconds, doc => ExpireSolution(false));
                 return;
             }
 
             // The timestamp advances even when Send is false or no client is connected, so the
             // window restarts on every accepted solve.
-            currentTime = timeNow;
+            lastSolveTime = timeNow;
 
             
             WebSocketClientGH client = null;

@@ -11,7 +11,7 @@ namespace CollabFabGH
     /// </summary>
     public class SubmitRestore : GH_Component
     {
-        private DateTimeOffset currentTime = DateTimeOffset.Now;
+        private DateTimeOffset lastSolveTime = DateTimeOffset.Now;
         public SubmitRestore() : base("SubmitRestore", "SR", "Restore units on the server", "CollabFab", "Server") { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -27,14 +27,14 @@ namespace CollabFabGH
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             var timeNow = DateTimeOffset.Now;
-            if ((timeNow - currentTime).TotalMilliseconds < 200)
+            if ((timeNow - lastSolveTime).TotalMilliseconds < 200)
             {
                 // Solved again once the 200 ms have passed, so the last change is still sent.
-                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - currentTime).TotalMilliseconds, doc => ExpireSolution(false));
+                OnPingDocument()?.ScheduleSolution(200 - (int)(timeNow - lastSolveTime).TotalMilliseconds, doc => ExpireSolution(false));
                 return;
             }
 
-            currentTime = timeNow;
+            lastSolveTime = timeNow;
 
             WebSocketClientGH client = null;
             bool send = false;
