@@ -94,14 +94,14 @@ namespace CollabFabGH
 
             // Clamped because rounding can push the entry slightly past ±1, where Asin returns
             // NaN.
-            double sy = Math.Asin(Math.Clamp(-r31, -1.0, 1.0));
-            double cy = Math.Cos(sy);
+            double pitch = Math.Asin(Math.Clamp(-r31, -1.0, 1.0));
+            double cosPitch = Math.Cos(pitch);
 
             double roll, yaw;
 
             // When cos(pitch) is near zero (pitch ±90°) yaw and roll are not separable; roll is
             // fixed at 0 and yaw takes the whole rotation.
-            if(Math.Abs(cy) > 1e-12)
+            if(Math.Abs(cosPitch) > 1e-12)
             {
                 yaw = Math.Atan2(r21, r11);
                 roll = Math.Atan2(r32, r33);
@@ -113,7 +113,7 @@ namespace CollabFabGH
             }
 
 
-            return new double [] {RadiansToDegrees(yaw), RadiansToDegrees(sy), RadiansToDegrees(roll)};
+            return new double [] {RadiansToDegrees(yaw), RadiansToDegrees(pitch), RadiansToDegrees(roll)};
         }
 
         /// <summary>
