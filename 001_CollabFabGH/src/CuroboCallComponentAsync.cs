@@ -144,10 +144,10 @@ namespace CollabFabGH
                 _shouldExpire = true;
                 // ExpireSolution must run on the UI thread. Passing true schedules a new solution,
                 // which takes the _shouldExpire branch.
-                RhinoApp.InvokeOnUiThread((Action)(() =>
+                RhinoApp.InvokeOnUiThread(() =>
                 {
                     this.ExpireSolution(true);
-                }));
+                });
 
             });
         }

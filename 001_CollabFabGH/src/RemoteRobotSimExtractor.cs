@@ -55,7 +55,7 @@ namespace CollabFabGH
                 positionList = positions.Select(o => String.Join(",", o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
                 accelerationsList = accels.Select(o => String.Join(",", o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
                 jerksList = jerks.Select(o => String.Join(",",o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
-                velocitiesList =vels.Select(o=>String.Join((","),o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
+                velocitiesList =vels.Select(o=>String.Join(",",o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
                 
             }
             DA.SetDataList(0,positionList);
