@@ -63,15 +63,15 @@ namespace CollabFabGH
             {
                 // An absent body is parsed as an empty string, which yields null and the warning
                 // below rather than an exception.
-                var mesh_json = Rhino.Runtime.CommonObject.FromJSON(response.Content ?? "");
-                if(mesh_json is null)
+                var mesh = Rhino.Runtime.CommonObject.FromJSON(response.Content ?? "");
+                if(mesh is null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Invalid response from Curobo server");
                     return;
                 }
 
                 // Whatever geometry the JSON decodes to is output as is.
-                DA.SetData(0, mesh_json);
+                DA.SetData(0, mesh);
             }
 
 
