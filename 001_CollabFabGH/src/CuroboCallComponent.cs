@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
 using System.Drawing;
-using System.Globalization;
 using CollabFab;
 using Grasshopper.Kernel.Data;
 using RestSharp;
@@ -110,7 +109,7 @@ namespace CollabFabGH
                     // Each waypoint becomes its own branch {i} in the server's order, so branch i
                     // matches CSV row i.
                     robotMotion.AddRange(axes, new GH_Path(i));
-                    robotMotionCSV.Add(string.Join(",", axes.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                    robotMotionCSV.Add(Utilities.ToCsvLine(axes));
                     i++;
                 }
                 // The unit is written back only on a reachable result. Otherwise it keeps its

@@ -6,7 +6,6 @@ using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Drawing;
-using System.Globalization;
 using System.Threading.Tasks;
 using CollabFab;
 using Grasshopper.Kernel.Data;
@@ -191,7 +190,7 @@ namespace CollabFabGH
                 foreach (var axes in curoboCallResponse.RobotMotion)
                 {
                     robotMotion.AddRange(axes, new GH_Path(i));
-                    robotMotionCSV.Add(string.Join(",", axes.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                    robotMotionCSV.Add(Utilities.ToCsvLine(axes));
                     i++;
                 }
                 unit.Reachability = curoboCallResponse.Reachability;

@@ -1,4 +1,3 @@
-using System.Globalization;
 using Grasshopper.Kernel;
 
 namespace CollabFabGH
@@ -50,12 +49,11 @@ namespace CollabFabGH
                 var jerks = dict[robotTag].Jerk;
                 var vels = dict[robotTag].Velocity;
                 
-                // Each sample is joined with commas: the values 1, 2.5, 3 become "1,2.5,3" in any
-                // locale.
-                positionList = positions.Select(o => String.Join(",", o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
-                accelerationsList = accels.Select(o => String.Join(",", o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
-                jerksList = jerks.Select(o => String.Join(",",o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
-                velocitiesList =vels.Select(o=>String.Join(",",o.Select(v => v.ToString(CultureInfo.InvariantCulture)))).ToList();
+                // Each sample is joined with commas: the values 1, 2.5, 3 become "1,2.5,3".
+                positionList = positions.Select(o => Utilities.ToCsvLine(o)).ToList();
+                accelerationsList = accels.Select(o => Utilities.ToCsvLine(o)).ToList();
+                jerksList = jerks.Select(o => Utilities.ToCsvLine(o)).ToList();
+                velocitiesList =vels.Select(o=>Utilities.ToCsvLine(o)).ToList();
                 
             }
             DA.SetDataList(0,positionList);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using CollabFab;
 using Rhino.Geometry;
@@ -174,5 +175,14 @@ namespace CollabFabGH
         }
 
         static double RadiansToDegrees(double rad) => rad * 180.0 / Math.PI;
+
+        /// <summary>
+        /// Joins the values with commas and invariant decimals, so 1, 2.5, 3 become "1,2.5,3" in
+        /// any locale.
+        /// </summary>
+        public static string ToCsvLine(IEnumerable<double> values)
+        {
+            return string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+        }
     }
 }
