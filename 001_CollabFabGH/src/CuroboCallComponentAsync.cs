@@ -27,13 +27,6 @@ namespace CollabFabGH
         private bool _shouldExpire = false;
         public double[] _lastAxes = { 0, -1.57, 0, 0, 0, 0 };
 
-        private string url = "";
-        private List<Plane> targetPlanes = new List<Plane>();
-        private List<double> start = new List<double>();
-        private Unit unit = null;
-        private bool visualize = false;
-        private double curoboScale = 0.001;
-        private double visualScale = 1;
         private Reachability reachability = Reachability.Untested;
         private DataTree<double> robotMotionTree = new DataTree<double>();
         private List<string> robotMotionCSV = new List<string>();
@@ -85,14 +78,13 @@ namespace CollabFabGH
             }
             else
             {
-                // Reset first, so a missing input cannot reuse a value from the previous run.
-                url = "";
-                targetPlanes = new List<Plane>();
-                start = new List<double>();
-                unit = null;
-                visualize = false;
-                curoboScale = 1e-3;
-                visualScale = 1;
+                string url = "";
+                List<Plane> targetPlanes = new List<Plane>();
+                List<double> start = new List<double>();
+                Unit unit = null;
+                bool visualize = false;
+                double curoboScale = 1e-3;
+                double visualScale = 1;
 
                 if (!DA.GetData(0, ref url)) return;
                 if (!DA.GetDataList(1, targetPlanes)) return;
@@ -123,8 +115,8 @@ namespace CollabFabGH
         }
 
         /// <summary>
-        /// Takes this solve's inputs as arguments, so a later solve that resets the input fields
-        /// while the request runs changes neither the request nor the unit it marks.
+        /// Takes this solve's inputs as arguments, so a later solve while the request runs changes
+        /// neither the request nor the unit it marks.
         /// </summary>
         private void AsyncSolveInstance(string url, List<Plane> targetPlanes, List<double> start, Unit unit, bool visualize, double curoboScale, double visualScale, WebSocketClientGH wsClient, bool broadcastSimulation, int broadcastRobotTag)
         {
